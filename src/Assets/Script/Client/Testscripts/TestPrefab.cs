@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TestPrefab : MonoBehaviour
+{
+    public int counter;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using sanjuan;
+
+public class CardSimple : AbstractCard
+{
+    public override void refresh()
+    {
+        
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+using sanjuan;
+public class GameScreen : MonoBehaviour {
+	public static GameScreen instance;
+	protected InputLayer inputLayer;
+	public Camera orthogonalCamera;
+	public Camera tutorialCamera;
+
+	// Use this for initialization
+	void Awake () {
+		// avoid vsync artifacts...
+		Application.targetFrameRate = 60;
+		
+		instance = this;
+		this.gameObject.AddComponent<UIRouter>();
+		this.gameObject.AddComponent<Cheat>();
+		this.inputLayer = this.gameObject.AddComponent<InputLayer>();
+		this.inputLayer.addCamera(tutorialCamera, 10, 2);
+		this.inputLayer.addCamera(orthogonalCamera, 0, 0);
+		InputLayer.instance.isActive();
+	}
+}

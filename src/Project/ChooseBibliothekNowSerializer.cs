@@ -1,0 +1,9 @@
+namespace sanjuan
+{
+    public class ChooseBibliothekNowRequest
+    {
+        public ChooseBibliothekNowRequest()
+        {
+        }
+    }
+}

@@ -13,7 +13,7 @@ namespace sanjuan
             this.stopAtRound = stopAtRound;
         }
 
-        public virtual void startRound(int roundCounter, System.Action finished)
+        public override void startRound(int roundCounter, System.Action finished, bool really)
         {
             if (roundCounter < stopAtRound)
             {

@@ -46,7 +46,7 @@ namespace sanjuan
 		}
 
 		public float getApproximatePrice(CardDefinition.Color color) {
-			var value = priceTables.Select((PriceTable t) => t.getPrice(color)).Average();
+			var value = (float)priceTables.Select((PriceTable t) => t.getPrice(color)).Average();
 			return value;
 		}
 

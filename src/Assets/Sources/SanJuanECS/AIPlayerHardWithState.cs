@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
 using Value;
+using ChoseCardType = sanjuan.Player.ChoseCardType;
 
 namespace sanjuan
 {

@@ -341,7 +341,7 @@ namespace sanjuan
 						activePlayer.hand.cards.AddRange(cards);
 						stateMachine.notifyTrigger(Trigger.DO_CONTINUE);
 					},
-					inParallel:true
+					really:true
 				);
 			} else {
 				stateMachine.notifyTrigger(Trigger.DO_CONTINUE);
@@ -382,7 +382,7 @@ namespace sanjuan
 					activePlayer.hand.cards.AddRange(cards);
 					stateMachine.notifyTrigger(Trigger.DO_CONTINUE);
 				},
-				inParallel:true
+				really:true
 			);
 		}
 		
@@ -426,7 +426,7 @@ namespace sanjuan
 						}
 						stateMachine.notifyTrigger(Trigger.DO_CONTINUE);
 					},
-					inParallel:true
+					really:true
 				);
 			} else {
 				game.output.buildCard(
@@ -438,7 +438,7 @@ namespace sanjuan
 						activePlayer.playArea.cards.Add(buildMe);
 						stateMachine.notifyTrigger(Trigger.DO_CONTINUE);						
 					},
-					inParallel:true
+					really:true
 				);
 			}
 		}
@@ -526,7 +526,7 @@ namespace sanjuan
 				()=>{
 					stateMachine.notifyTrigger(Trigger.DO_START);
 				},
-				inParallel:true
+				really:true
 			);
 		}
 

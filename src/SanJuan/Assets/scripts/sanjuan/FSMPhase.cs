@@ -90,7 +90,7 @@ namespace sanjuan
       protected void requestFromActivePlayerChooseCards(Player.ChoseCardType type, int minAmountToChoose, int 
                                                            maxAmountToChoose, 
                                                         ReadOnlyCollection<Card> fromCards,
-                                                        SpecialAction[] possibleSpecialActions)
+                                                        SpecialAction[] possibleSpecialActions = null)
       {
          currentChooseCardsRequest = new ChooseCardsRequest(type, minAmountToChoose, maxAmountToChoose, fromCards, possibleSpecialActions);
          

@@ -107,7 +107,7 @@ namespace sanjuan
                                                       game.deck.discardCards(pool);
                                                       pool.Clear();
                                                       stateMachine.continueStateChange();
-                                               });});}
+                                               }, true);}, true);}
                                    , State.SELECT_NEXT_PLAYER);         
          
          stateMachine.addStateEnterAction(State.END, () => actionEnd());
@@ -140,13 +140,13 @@ namespace sanjuan
                             if (data.isAllowedToDiscardFromHand)
                             {
                                game.output.moveCards(activePlayer, handCardCopyForAnimation, OutputCardPositions.HAND, OutputCardPositions.SIDEHAND,
-                                                     ()=>stateMachine.notifyTrigger(Trigger.DO_CONTINUE));
+                                                     ()=>stateMachine.notifyTrigger(Trigger.DO_CONTINUE), true);
                             }
                             else
                             {
                                stateMachine.notifyTrigger(Trigger.DO_CONTINUE);
                             }
-                         });
+                         }, true);
       }
       
       /** @brief initiates asking the player which of the cards drawn shuld be kept */
@@ -183,7 +183,7 @@ namespace sanjuan
          game.output.firstPlayerInPhase(firstPlayer, Effect.Phase.Ratsherr, delegate()
                                         {
                                            stateMachine.notifyTrigger(Trigger.DO_START);
-                                        });
+                                        }, true);
 				}
 
       /** @brief applies the effects of the cards in the play area of the active player */

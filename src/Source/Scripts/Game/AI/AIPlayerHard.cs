@@ -168,7 +168,7 @@ public class AIPlayerHard : AIPlayerStupid {
         if (player.hasInPlay(card.type) && card.color == CardDefinition.Color.Violet) {
             return -100;
         }
-        return RatingCard.rate(card.definition,0,game,player,CardDefinition.ComparisonContext.WHAT_CARD_TO_BUILD);
+        return RatingCard.rate(card.definition,0,game,player,0);
     }
 }
 

@@ -6,4 +6,14 @@ public static class CameraExtensions
     {
         return camera.ScreenPointToRay( screenPosition ).origin;
     }
+
+    public static float GetScreenWidth( this Camera camera )
+    {
+        return camera.pixelWidth;
+    }
+
+    public static float GetScreenHeight( this Camera camera )
+    {
+        return camera.pixelHeight;
+    }
 }

@@ -90,3 +90,12 @@ public class Log
         }
     }
 }
+
+public static class LogExtensions
+{
+    /** @brief writes an error to the log under the name of the writer's class */
+    public static void LogError(this object writer, string message)
+    {
+        Log.instance().writeError(writer.GetType().Name, message);
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// The program's start, as the host runs it: the bootstrap scene's object, then the main menu.
+public class StartTests
+{
+    internal static void startEngine(Action<string> sceneBuilder)
+    {
+        Environment.SetEnvironmentVariable("SANJUAN_DATA", Path.Combine(Path.GetTempPath(), "sanjuan-tests-" + Guid.NewGuid()));
+        Engine.Reset();
+        Engine.SceneBuilder = sceneBuilder;
+    }
+
+    internal static void run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 1f / 30)
+        {
+            Engine.Step(1f / 30);
+        }
+    }
+
+    [Fact]
+    public void bootstrapSetsUpTheServicesAndLoadsTheMainMenu()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        startEngine(scene => { if (scene == "bootstrap") new GameObject("Bootstrap").AddComponent<Bootstrap>(); });
+        Application.LoadLevel("bootstrap");
+        run(0.5f);
+        System.Globalization.CultureInfo.CurrentCulture = culture;
+
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        var names = Engine.AllObjects().Select(o => o.name).ToList();
+        Assert.Contains("_SOUNDROUTER", names);
+        Assert.Contains("Ingame_Log", names);
+        Assert.Contains("Immersive_Mode", names);
+        Assert.DoesNotContain("Bootstrap", names);
+        Assert.NotNull(GameObject.Find("_SOUNDROUTER").GetComponent<SoundRouter>());
+        Assert.Equal(Tr.Language.GERMAN, Tr.getLanguage());
+        Tr.setLanguage(Tr.Language.ENGLISH);
+    }
+}

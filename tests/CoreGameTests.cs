@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using sanjuan;
@@ -41,11 +42,16 @@ public class CoreGameTests
 
     internal static FSMGameLoop play(Game game, EndCatcher output, params AIPlayerFactory.Strength[] strengths)
     {
+        return play(game, output, strengths.Select(AIPlayerFactory.createAI).ToArray());
+    }
+
+    internal static FSMGameLoop play(Game game, EndCatcher output, params AIPlayerBase[] ais)
+    {
         var fsm = new FSMGameLoop();
         game.output = output;
-        for (int i = 0; i < strengths.Length; i++)
+        for (int i = 0; i < ais.Length; i++)
         {
-            AIPlayerFactory.createAI(strengths[i]).controlPlayer(game.players[i], game, fsm);
+            ais[i].controlPlayer(game.players[i], game, fsm);
             game.players[i].type = Player.Type.LocalAI;
         }
         fsm.startGame(game, new List<Player>(game.players));
@@ -88,6 +94,97 @@ public class CoreGameTests
             int rounds = output.phases.Count(p => p == Effect.Phase.Rundenanfang);
             int roles = output.phases.Count(p => p != Effect.Phase.Rundenanfang);
             Assert.InRange(roles, 3 * rounds + 1, 3 * rounds + 3);
+        }
+    }
+
+    [Fact]
+    public void theMonteCarloAIPlaysAGameToItsEnd()
+    {
+        var game = newGame(4, AIPlayerFactory.Strength.MEDIUM, AIPlayerFactory.Strength.MEDIUM);
+        var output = new EndCatcher();
+        play(game, output, new AIPlayerMonteCarlo(run => run < 2), AIPlayerFactory.createAI(AIPlayerFactory.Strength.MEDIUM));
+
+        Assert.Same(game, output.ended);
+        Assert.Equal(110, countCards(game));
+        var cards = game.deck.cards.Concat(game.deck.discardedCards).Concat(game.deck.removedCards)
+            .Concat(game.players.SelectMany(p => p.hand.cards.Concat(p.playArea.cards))).ToList();
+        Assert.All(cards, c => Assert.Same(game.findCardById(c.id), c));
+        Assert.Equal(cards.Count, cards.Select(c => c.id).Distinct().Count());
+    }
+
+    static readonly Effect.Phase[] preference =
+        { Effect.Phase.Baumeister, Effect.Phase.Ratsherr, Effect.Phase.Aufseher, Effect.Phase.Haendler, Effect.Phase.Goldsucher };
+
+    /// the same choices for the same situation: build the most expensive card, otherwise as RuleTests.plain
+    static IList<Card> policy(RuleTests.Ask a) =>
+        a.type == Player.ChoseCardType.Build ? a.from.OrderByDescending(c => c.cost).Take(a.max).ToList() : RuleTests.plain(a);
+
+    static void drive(Game game, EndCatcher output)
+    {
+        game.output = output;
+        foreach (var p in game.players)
+        {
+            RuleTests.answer(p, policy);
+            p.selectPhase = new SelectPhaseDelegate((possible, done) => done(preference.First(possible.Contains)));
+        }
+    }
+
+    static string result(FSMGameLoop loop) =>
+        string.Join(";", loop.game.players.Select(p => p.name + ":" + loop.game.calculateVps(p)))
+        + ";" + loop.game.roundCounter + ";" + loop.game.calculateHash();
+
+    /// held in the builder's payment, the councillor's pool (cards in no hand nor deck) and the round start
+    [Theory]
+    [InlineData(Player.ChoseCardType.PayWith)]
+    [InlineData(Player.ChoseCardType.Keep)]
+    [InlineData(Player.ChoseCardType.Deposit)]
+    public void aSnapshotTakenWhileAHumanChoosesPlaysOnToTheSameEnd(Player.ChoseCardType holdAt)
+    {
+        var game = newGame(5, new AIPlayerFactory.Strength[2]);
+        var output = new EndCatcher();
+        drive(game, output);
+        RuleTests.Ask held = null;
+        ChoseCardResult resume = null;
+        var human = game.players[0];
+        human.playArea.cards.Add(game.deck.searchAndRemoveCardFromDeck(CardDefinition.Type.Kapelle));
+        var asNormal = human.selectCards;
+        human.type = Player.Type.LocalHuman;
+        human.selectCards = new SelectCardsDelegate((type, min, max, from, specials, done) =>
+        {
+            if (held == null && type == holdAt && game.roundCounter >= 3)
+            {
+                held = new RuleTests.Ask(type, min, max, from.ToList(), specials);
+                resume = done;
+                return;
+            }
+            asNormal.chooseCards(type, min, max, from, specials, done);
+        });
+        var loop = new FSMGameLoop();
+        loop.startGame(game, new List<Player>(game.players));
+        Assert.NotNull(held);
+
+        var table = new Hashtable();
+        loop.toHashtable(table);
+        var copies = new List<FSMGameLoop> { new FSMGameLoop(), loop.deepCopy(), new FSMGameLoop() };
+        copies[0].fromHashtable(table);
+        copies[2].fromHashtable(SerializeHelper.Decode(SerializeHelper.Encode(table)));
+
+        // a snapshot keeps the seed, not the generator's state: the copies restart it
+        game.random = new NPack.MersenneTwister(game.randomSeed);
+        resume(policy(held), SpecialAction.NOTHING);
+        Assert.Same(game, output.ended);
+        foreach (var copy in copies)
+        {
+            var request = copy.getCurrentChooseCardsRequest();
+            Assert.Equal((held.type, held.min, held.max), (request.type, request.minAmountToChoose, request.maxAmountToChoose));
+            Assert.Equal(held.from.Select(c => c.id), request.fromCards.Select(c => c.id));
+            var copyOutput = new EndCatcher();
+            drive(copy.game, copyOutput);
+            copy.triggerChooseCardResult(policy(new RuleTests.Ask(request.type, request.minAmountToChoose,
+                request.maxAmountToChoose, request.fromCards.ToList(), request.possibleSpecialActions)), SpecialAction.NOTHING);
+            Assert.Same(copy.game, copyOutput.ended);
+            Assert.Equal(result(loop), result(copy));
+            Assert.Equal(110, countCards(copy.game));
         }
     }
 }

@@ -187,7 +187,7 @@ public class GameState : MonteCarloSearchableGame<GameStateAction> {
 		}
 		var old = SanityChecks.isEnabled;
 		SanityChecks.isEnabled = false;
-		while (!c.isFinished()) {
+		while (!c.isFinished() && c.loop.game.roundCounter < roundCounter + 5) {
 			Profile.start("pick");
 			var a = RandomHelper.pickRandom(c.listPossibleActions().toList());
 			Profile.end();

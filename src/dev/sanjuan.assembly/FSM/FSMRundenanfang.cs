@@ -133,7 +133,7 @@ namespace sanjuan
 					}
                        
 					stateMachine.interruptStateChange ();
-					game.output.depositCards (activePlayer, cardKapelle, chosenCards,
+					this.game.output.depositCards (activePlayer, cardKapelle, chosenCards,
 					() => {
 						foreach (var card in chosenCards) {
 							cardKapelle.putCardBelow (card);
@@ -159,12 +159,12 @@ namespace sanjuan
 						activePlayer.hand.cards.Remove (card);
 					}                  
 					stateMachine.interruptStateChange ();
-					game.output.moveCards (activePlayer, chosenCards,
+					this.game.output.moveCards (activePlayer, chosenCards,
                                            OutputCardPositions.HAND,
                                            OutputCardPositions.TRASH,
 										   () =>
 					{
-						game.deck.discardCards (chosenCards);
+						this.game.deck.discardCards (chosenCards);
 						stateMachine.continueStateChange ();
 					}, true);
 				},

@@ -92,6 +92,7 @@ namespace sanjuan
                                                         ReadOnlyCollection<Card> fromCards,
                                                         SpecialAction[] possibleSpecialActions = null)
       {
+         possibleSpecialActions = possibleSpecialActions ?? new SpecialAction[0];
          currentChooseCardsRequest = new ChooseCardsRequest(type, minAmountToChoose, maxAmountToChoose, fromCards, possibleSpecialActions);
          
          // forward the choose cards notification also to the output

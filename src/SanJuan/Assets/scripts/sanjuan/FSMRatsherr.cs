@@ -102,9 +102,9 @@ namespace sanjuan
                                                } // chosen cards to Hand
                                                // for special animation reasons: suspend resuming the state machine after move animations
                                                stateMachine.interruptStateChange();
-                                               game.output.moveCards(activePlayer, chosenCards, OutputCardPositions.SIDEHAND, OutputCardPositions.HAND, delegate(){
-                                               game.output.moveCards(activePlayer, pool, OutputCardPositions.SIDEHAND, OutputCardPositions.TRASH, delegate(){
-                                                      game.deck.discardCards(pool);
+                                               this.game.output.moveCards(activePlayer, chosenCards, OutputCardPositions.SIDEHAND, OutputCardPositions.HAND, delegate(){
+                                               this.game.output.moveCards(activePlayer, pool, OutputCardPositions.SIDEHAND, OutputCardPositions.TRASH, delegate(){
+                                                      this.game.deck.discardCards(pool);
                                                       pool.Clear();
                                                       stateMachine.continueStateChange();
                                                }, true);}, true);}

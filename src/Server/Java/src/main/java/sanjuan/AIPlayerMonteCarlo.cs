@@ -86,7 +86,7 @@ namespace sanjuan {
                 resultCallback(calculateWhichCardsToSell(minAmountToChoose,maxAmountToChoose,fromCards), SpecialAction.NOTHING);
             } else {
                 GameStateAction action = findNextBestMove();
-                resultCallback(action.cards_selectedCards, SpecialAction.NOTHING);
+                resultCallback(action.cards_selectedCards.Select(c => game.findCardById(c.id)).ToList(), SpecialAction.NOTHING);
             }
         }
 

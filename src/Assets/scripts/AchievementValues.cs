@@ -37,7 +37,7 @@ public class AchievementValues : MonoBehaviour
 
     private bool canPlayerGetAchievements(Player player)
     {
-        return player.type == Player.Type.HUMAN && GSP.IsStatusAvailable;
+        return player.type == Player.Type.LocalHuman && GSP.IsStatusAvailable;
     }
 
 
@@ -56,7 +56,7 @@ public class AchievementValues : MonoBehaviour
                 this.winAgainstAi(aiLoser.aiStrength);
             }
 
-            if (game.type == Game.Type.SOLO)
+            if (game.type == Game.Type.LOCAL)
             {
                 this.winInSoloGame();
             }

@@ -130,7 +130,7 @@ public class IPhonePlayArea : MonoBehaviour, GraphicalPlayArea
 		
         foreach (var player in game.players)
         {
-        	if (player.type == Player.Type.Local)
+        	if (player.type == Player.Type.LocalHuman)
         	{
         		switchMainPlayerTo(player);
         		break;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using sanjuan.Effect;
+using Phase = sanjuan.Effect.Phase;
 using sanjuan;
 
 public class UIRouter : MonoBehaviour

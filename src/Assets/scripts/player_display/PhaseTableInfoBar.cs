@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using sanjuan.Effect;
+using Phase = sanjuan.Effect.Phase;
 
 public class PhaseTableInfoBar : MonoBehaviour
 {	

@@ -3,10 +3,10 @@ using System.Collections;
 using UnityEngine;
 
 public class PopupManager {
-	public static void showInformation(String text, Action callback) {
+	public static void showInformation(String text, Action callback = null) {
 		showAlertWithTitleMessageAndButton(Tr._("popup_info_title"), Tr._(text), Tr._("popup_info_button"), callback);
 	}
-	public static void showError(String text, Action callback) {
+	public static void showError(String text, Action callback = null) {
 		showAlertWithTitleMessageAndButton(Tr._("popup_error_title"), Tr._(text), Tr._("popup_error_button"), callback);
 	}
     public static void showAlertWithTitleMessageAndButton(String title, String text, String button, Action callback)

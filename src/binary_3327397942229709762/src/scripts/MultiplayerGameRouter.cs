@@ -142,7 +142,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 			if(isHuman)
 			{
 				//human
-				type = (isMine) ? ApplicationDefines.PlayerType.LOCAL_HUMAN : ApplicationDefines.PlayerType.REMOTE_HUMAN;
+				type = (isMine) ? ApplicationDefines.PlayerType.HUMAN_LOCAL : ApplicationDefines.PlayerType.HUMAN_REMOTE;
 			}
 
 			if(!isHuman)

@@ -152,9 +152,10 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
-    /// Keeps the textures, offsets and scales set on it, by property name ("_MainTex" for mainTexture).
+    /// Keeps the textures, offsets and scales set on it, by property name ("_MainTex" for mainTexture), and its colour.
     public class Material : Object
     {
+        private Color m_color = Color.white;
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         private readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         private readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
@@ -168,9 +169,12 @@ namespace UnityEngine
             textures = new Dictionary<string, Texture>(source.textures);
             offsets = new Dictionary<string, Vector2>(source.offsets);
             scales = new Dictionary<string, Vector2>(source.scales);
+            m_color = source.m_color;
         }
 
         public Shader shader { get; set; }
+        /// The main colour ("_Color"); white by default.
+        public Color color { get { return m_color; } set { m_color = value; } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
         public Texture GetTexture(string propertyName) { return textures.TryGetValue(propertyName, out Texture t) ? t : null; }

@@ -714,7 +714,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 		{
 			currentRequestedInput = null;
 			currentChooseCardResultCallback (msg.chosenCards.Select(id => game.findCardById(id)).ToList(),
-								msg.specialAction);
+								(sanjuan.SpecialAction)msg.specialAction);
 		}				
 	}
 
@@ -723,7 +723,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 		if(!isPlayerLocal(msg.player) && currentChoosePhaseResultCallback != null)
 		{
 			currentRequestedInput = null;
-			currentChoosePhaseResultCallback (msg.chosenPhase);
+			currentChoosePhaseResultCallback ((sanjuan.Effect.Phase)msg.chosenPhase);
 		}	
 	}
 	

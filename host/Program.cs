@@ -55,6 +55,7 @@ public static class Program
         for (float t = 0; t < seconds && !Engine.QuitRequested; t += FrameTime)
         {
             Engine.Step(FrameTime);
+            ScreenView.PrintMessages();
         }
     }
 

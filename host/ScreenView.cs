@@ -28,6 +28,27 @@ public static class ScreenView
         return collider != null && collider.enabled;
     }
 
+    static string lastMessages = "";
+
+    /// Prints what the info bar and the popups ask, each time it changes, as a player would read it.
+    public static void PrintMessages()
+    {
+        var texts = Engine.AllObjects()
+            .Where(o => o != null && o.activeInHierarchy && (PathOf(o).StartsWith("_UI/PrefInfoBarNew/") || PathOf(o).StartsWith("SystemPopup/")))
+            .Select(o => o.GetComponent<TextMesh>())
+            .Where(t => t != null && Visible(t) && t.text.Length > 0)
+            .Select(t => t.text.Replace("\n", " "));
+        string messages = string.Join(" | ", texts);
+        if (messages != lastMessages)
+        {
+            lastMessages = messages;
+            if (messages.Length > 0)
+            {
+                Console.WriteLine("[info] " + messages);
+            }
+        }
+    }
+
     /// Prints every active object that shows a text or a sprite, and marks what can be tapped with *.
     public static void Show()
     {
@@ -44,6 +65,13 @@ public static class ScreenView
             if (sprite != null && sprite.isVisible() && !string.IsNullOrEmpty(sprite.spriteName))
             {
                 parts.Add("[" + sprite.spriteName + "]");
+            }
+            var card = go.GetComponent<PrefCard>();
+            if (card != null && card.card != null && SelectionManager.instance != null)
+            {
+                var state = SelectionManager.instance.getCardSelectionState(card.card);
+                if (state == SelectionManager.SelectionState.Focused) parts.Add("(can choose)");
+                if (state == SelectionManager.SelectionState.FocusedAndSelected) parts.Add("(chosen)");
             }
             if (parts.Count > 0 || (Tappable(go) && go.GetComponent<SimpleButton>() != null))
             {

@@ -375,7 +375,7 @@ public class GameLoop : MonoBehaviour {
 
 			CoroutineHelper.Call(() => {
 
-					int startPlayerIdx = config.startingPlayer;
+					int startPlayerIdx = config.playerTypes.Take(config.startingPlayer).Count(t => t != ApplicationDefines.PlayerType.NONE); // the slot index, counted among the seats taken
 	
 					Log.instance().write("GAMELOOP", "GameLoop: set starting player");
 					List<Player> players = new List<Player>();

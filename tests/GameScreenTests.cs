@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using sanjuan;
+using UnityEngine;
+using Xunit;
+
+/// The game screen as the host builds it, with a human seat answered through the game loop's own inputs.
+public class GameScreenTests
+{
+    /// Answers the human's questions as a player taps: the first role offered; the fewest cards allowed,
+    /// taken from those that may be chosen, then OK; yes to the library; continue where asked.
+    internal class Human
+    {
+        public int phaseRequests, cardRequests;
+        public Game endedGame;
+        bool phaseAsked, cardsAsked;
+        float askedAt;
+        int minimum;
+
+        public void listen()
+        {
+            Messenger.AddListener<Player, List<Effect.Phase>>("guiPlayerRequestChoosePhase", (p, phases) => { phaseAsked = true; askedAt = Time.time; phaseRequests++; });
+            Messenger.AddListener<Player, Player.ChoseCardType, IList<Card>>("guiPlayerRequestChooseCards", (p, type, cards) => { cardsAsked = true; askedAt = Time.time; cardRequests++; });
+            Messenger.AddListener<SelectionManager.SelectionInfo>("uiSelectionInfoUpdate", info => minimum = info.minAmount);
+            Messenger.AddListener<Game>("gameEnd", g => endedGame = g);
+        }
+
+        public void answer()
+        {
+            if (Time.time - askedAt < 2f)
+            {
+                return;
+            }
+            if (phaseAsked)
+            {
+                phaseAsked = false;
+                Messenger.Broadcast("uiClickPhase", GameLoop.instance.getFsmGameLoop().getCurrentChoosePhaseRequest().possiblePhases[0]);
+            }
+            else if (cardsAsked)
+            {
+                cardsAsked = false;
+                var game = GameLoop.instance.getGame();
+                var focused = game.allCards.Where(c => SelectionManager.instance.getCardSelectionState(c) == SelectionManager.SelectionState.Focused).ToList();
+                foreach (var card in focused.Take(minimum))
+                {
+                    SelectionManager.instance.setCardSelectionState(card, SelectionManager.SelectionState.FocusedAndSelected);
+                }
+                Messenger.Broadcast("uiOkButtonClick");
+            }
+            Messenger.Broadcast("uiInfoBarYesButtonClick");
+            Messenger.Broadcast("uiContinueButtonClick");
+        }
+    }
+
+    internal static GameStartupConfig config(params ApplicationDefines.PlayerType[] types)
+    {
+        var config = new GameStartupConfig();
+        for (int i = 0; i < types.Length; i++)
+        {
+            config.playerTypes[i] = types[i];
+            config.playerNames[i] = "p" + i;
+            config.aiStrengths[i] = AIPlayerFactory.Strength.EASY;
+        }
+        return config;
+    }
+
+    internal static void loadGameScreen(GameStartupConfig config)
+    {
+        StartTests.startEngine(Scenes.Build);
+        Log.instance().isNormalLogLevelEnabled = false;
+        Scenes.RegisterPrefabs();
+        Application.LoadLevel("bootstrap");
+        StartTests.run(0.5f);
+        Registry.getInstance().setValue("isNetwork", false);
+        Registry.getInstance().setValue("isTutorial", false);
+        Registry.getInstance().setValue("gameStartupConfig", config);
+        Application.LoadLevel("Game_Small");
+        StartTests.run(0.1f);
+    }
+
+    [Fact]
+    public void aHumanAndAnAiPlayTheGameScreenToTheEnd()
+    {
+        loadGameScreen(config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL));
+        var human = new Human();
+        human.listen();
+        for (int frame = 0; frame < 30 * 3600 && human.endedGame == null; frame++)
+        {
+            Engine.Step(1f / 30);
+            human.answer();
+        }
+
+        Assert.NotNull(human.endedGame);
+        Assert.Contains(human.endedGame.players, p => p.playArea.cards.Count >= 12);
+        Assert.True(human.phaseRequests > 3);
+        Assert.True(human.cardRequests > 3);
+        Assert.Equal(Player.Type.LocalHuman, human.endedGame.players[0].type);
+        Assert.Equal(Player.Type.LocalAI, human.endedGame.players[1].type);
+    }
+
+    [Fact]
+    public void theStartingPlayerChosenBySlotBeginsWhenASlotBeforeItIsEmpty()
+    {
+        var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.NONE, ApplicationDefines.PlayerType.CPU_LOCAL);
+        setup.startingPlayer = 2;
+        loadGameScreen(setup);
+        StartTests.run(1f);
+
+        var governor = GameLoop.instance.getGame().players.Single(p => p.gouverner);
+        Assert.Equal(3, governor.id);
+    }
+}

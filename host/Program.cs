@@ -2,7 +2,7 @@
 // the game loads, runs the frames, and turns typed lines into taps, key presses and keyboard text, printing
 // what the screen shows.
 //
-//   tap NAME      a finger taps the object NAME (a name, or the end of a path a/b)
+//   tap NAME      a finger taps the object NAME (a name, the end of a path a/b, or an NGUI button's text)
 //   key KEY       a key goes down and up (escape)
 //   type TEXT     the phone's keyboard enters TEXT and is done
 //   wait SECONDS  the game runs on for that long

@@ -28,34 +28,144 @@ public static class ScreenView
         return collider != null && collider.enabled;
     }
 
-    /// Prints every active object that shows a text or a sprite, and marks what can be tapped with *.
-    public static void Show()
+    static bool IsNguiButton(GameObject go)
     {
-        Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
-        foreach (var go in Engine.AllObjects().Where(o => o != null && o.activeInHierarchy))
+        return go.GetComponent<UIButtonMessage>() != null || go.GetComponent<UICheckbox>() != null;
+    }
+
+    /// A button of the game (SimpleButton) or of NGUI (UIButtonMessage, UICheckbox).
+    static bool IsButton(GameObject go)
+    {
+        return go.GetComponent<SimpleButton>() != null || IsNguiButton(go);
+    }
+
+    /// Marked with *: it has a collider, and its taps get through. NGUI buttons take them from UICamera; the
+    /// others from the InputLayer, which views such as the rules switch off while they are shown.
+    static bool Reachable(GameObject go)
+    {
+        return Tappable(go) && (IsNguiButton(go) || InputLayer.instance == null || InputLayer.instance.isActive());
+    }
+
+    /// The camera of the highest depth that sees the object's layer.
+    static Camera CameraFor(GameObject target)
+    {
+        return Engine.AllObjects().Where(o => o != null && o.activeInHierarchy)
+            .Select(o => o.GetComponent<Camera>())
+            .Where(c => c != null && c.enabled && (c.cullingMask & (1 << target.layer)) != 0)
+            .OrderByDescending(c => c.depth).FirstOrDefault();
+    }
+
+    /// An NGUI widget is shown when it is not transparent and its rectangle lies at least in part inside the view
+    /// of the camera that sees its layer: a scrolled text shows the part in view.
+    static bool OnScreen(UIWidget widget)
+    {
+        var camera = CameraFor(widget.gameObject);
+        if (camera == null || widget.color.a <= 0f)
         {
-            var parts = new List<string>();
-            var text = go.GetComponent<TextMesh>();
-            if (text != null && Visible(text) && text.text.Length > 0)
+            return false;
+        }
+        Vector2 size = widget.relativeSize, offset = widget.pivotOffset;
+        float left = offset.x * size.x, top = offset.y * size.y;
+        Vector3 a = camera.WorldToScreenPoint(widget.transform.TransformPoint(new Vector3(left, top - size.y, 0)));
+        Vector3 b = camera.WorldToScreenPoint(widget.transform.TransformPoint(new Vector3(left + size.x, top, 0)));
+        return Math.Max(a.x, b.x) > 0 && Math.Min(a.x, b.x) < UnityEngine.Screen.width
+            && Math.Max(a.y, b.y) > 0 && Math.Min(a.y, b.y) < UnityEngine.Screen.height;
+    }
+
+    /// The texts and sprite names the object itself shows.
+    static List<string> Parts(GameObject go)
+    {
+        var parts = new List<string>();
+        var text = go.GetComponent<TextMesh>();
+        if (text != null && Visible(text) && text.text.Length > 0)
+        {
+            parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
+        }
+        var label = go.GetComponent<UILabel>();
+        if (label != null && label.text.Length > 0 && OnScreen(label))
+        {
+            parts.Add("\"" + label.text.Replace("\n", " ") + "\"");
+        }
+        var sprite = go.GetComponent<BatchedSprite>();
+        if (sprite != null && sprite.isVisible() && !string.IsNullOrEmpty(sprite.spriteName))
+        {
+            parts.Add("[" + sprite.spriteName + "]");
+        }
+        var uiSprite = go.GetComponent<UISprite>();
+        if (uiSprite != null && uiSprite.spriteName.Length > 0 && OnScreen(uiSprite))
+        {
+            parts.Add("[" + uiSprite.spriteName + "]");
+        }
+        return parts;
+    }
+
+    /// The objects under an NGUI button: their widgets are shown on the button's line.
+    static IEnumerable<GameObject> Below(GameObject go)
+    {
+        return go.GetComponentsInChildren<Transform>().Select(t => t.gameObject).Where(o => o != go && o.activeInHierarchy);
+    }
+
+    /// The active objects, each followed by the objects under it.
+    static IEnumerable<GameObject> InHierarchyOrder()
+    {
+        var stack = new Stack<Transform>(Engine.AllObjects().Where(o => o != null && o.transform.parent == null)
+            .Select(o => o.transform).Reverse());
+        while (stack.Count > 0)
+        {
+            var t = stack.Pop();
+            if (!t.gameObject.activeInHierarchy)
             {
-                parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
+                continue;
             }
-            var sprite = go.GetComponent<BatchedSprite>();
-            if (sprite != null && sprite.isVisible() && !string.IsNullOrEmpty(sprite.spriteName))
+            yield return t.gameObject;
+            foreach (var child in t.Cast<Transform>().Reverse())
             {
-                parts.Add("[" + sprite.spriteName + "]");
-            }
-            if (parts.Count > 0 || (Tappable(go) && go.GetComponent<SimpleButton>() != null))
-            {
-                Console.WriteLine((Tappable(go) ? "* " : "  ") + PathOf(go) + ": " + string.Join(" ", parts));
+                stack.Push(child);
             }
         }
     }
 
+    /// Prints every active object that shows a text or a sprite, and marks what can be tapped with *.
+    public static void Show()
+    {
+        Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
+        var shown = new HashSet<GameObject>();
+        foreach (var go in InHierarchyOrder().ToList())
+        {
+            if (shown.Contains(go))
+            {
+                continue;
+            }
+            var parts = Parts(go);
+            bool button = Tappable(go) && IsButton(go);
+            if (button && IsNguiButton(go))
+            {
+                foreach (var child in Below(go))
+                {
+                    parts.AddRange(Parts(child));
+                    shown.Add(child);
+                }
+            }
+            if (parts.Count > 0 || button)
+            {
+                Console.WriteLine((Reachable(go) ? "* " : "  ") + PathOf(go) + ": " + string.Join(" ", parts));
+            }
+        }
+    }
+
+    /// The texts of the labels on and under the object.
+    static IEnumerable<string> Texts(GameObject go)
+    {
+        return go.GetComponentsInChildren<UILabel>().Select(l => l.text)
+            .Concat(go.GetComponentsInChildren<TextMesh>().Select(t => t.text));
+    }
+
+    /// Objects of that name or path end; else NGUI buttons that show that text.
     static IEnumerable<GameObject> Named(string name)
     {
-        return Engine.AllObjects().Where(o => o != null && o.activeInHierarchy
-            && (o.name == name || PathOf(o).EndsWith("/" + name)));
+        var live = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy).ToList();
+        var named = live.Where(o => o.name == name || PathOf(o).EndsWith("/" + name)).ToList();
+        return named.Count > 0 ? named : live.Where(o => IsButton(o) && Texts(o).Contains(name));
     }
 
     /// A screen point where a ray through the camera that sees the object's layer hits that object first.
@@ -69,10 +179,7 @@ public static class ScreenView
         }
         foreach (var target in candidates)
         {
-            var camera = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy)
-                .Select(o => o.GetComponent<Camera>())
-                .Where(c => c != null && c.enabled && (c.cullingMask & (1 << target.layer)) != 0)
-                .OrderByDescending(c => c.depth).FirstOrDefault();
+            var camera = CameraFor(target);
             if (camera == null)
             {
                 continue;

@@ -1,9 +1,10 @@
-// Stand-in for NGUI 2.x (Tasharen Entertainment's UI plugin): the controls UICheckbox, UITable, UIPanel, UIButton, UIButtonMessage and the helper NGUITools.
+// Stand-in for NGUI 2.x (Tasharen Entertainment's UI plugin): the controls UICheckbox, UITable, UIPanel, UIButton, UIButtonMessage, the event camera UICamera and the helper NGUITools.
 //
-// NGUI reacts to OnClick from its own camera; in this game taps arrive as the game's OnTouchClick(InputLayer.Hit)
-// message (sent upwards from the collider hit), so UIButtonMessage and UICheckbox take that one. InputLayer is a
-// game class, so the handlers take the hit as an object: the engine's SendMessage hands the value to the method's
-// one parameter, and any hit fits an object.
+// UIButtonMessage and UICheckbox react to two messages. OnClick comes from UICamera, NGUI's own event camera, as in
+// NGUI: views such as the rules take their taps this way while they switch the game's InputLayer off. OnTouchClick
+// is the game's InputLayer message (sent upwards from the collider hit), for widgets on a layer an InputLayer camera
+// sees. InputLayer is a game class, so that handler takes the hit as an object: the engine's SendMessage hands the
+// value to the method's one parameter, and any hit fits an object. A layer should be seen by one of the two only.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -36,10 +37,12 @@ public class UICheckbox : MonoBehaviour
     }
 
     /// A tap toggles it.
-    private void OnTouchClick(object hit)
+    private void OnClick()
     {
         if (enabled) isChecked = !isChecked;
     }
+
+    private void OnTouchClick(object hit) { OnClick(); }
 
     private void Set(bool state)
     {
@@ -189,10 +192,66 @@ public class UIButtonMessage : MonoBehaviour
         target.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
     }
 
-    /// The game's tap message (InputLayer.Hit, taken as an object).
-    private void OnTouchClick(object hit)
+    /// A tap through UICamera.
+    private void OnClick()
     {
         if (enabled) Send();
+    }
+
+    /// The game's tap message (InputLayer.Hit, taken as an object).
+    private void OnTouchClick(object hit) { OnClick(); }
+}
+
+/// NGUI's event camera, on a camera that draws widgets: a touch that begins and ends on the same collider of a layer
+/// the camera sees (and eventReceiverMask allows), without moving further than touchClickThreshold pixels, sends
+/// OnClick to that collider's object. Of several UICameras the one of the highest depth that hits something wins.
+[RequireComponent(typeof(Camera))]
+public class UICamera : MonoBehaviour
+{
+    public int eventReceiverMask = -1;
+    public float touchClickThreshold = 40f;
+
+    private static readonly List<UICamera> list = new List<UICamera>();
+    private static int mFrame = -1;
+    private static GameObject mPressed;
+    private static Vector2 mStart;
+
+    private void OnEnable() { list.Add(this); }
+    private void OnDisable() { list.Remove(this); }
+
+    /// The object under the screen point, from the UICamera of the highest depth that hits one.
+    private static GameObject Raycast(Vector2 point)
+    {
+        var cameras = list.FindAll(ui => ui != null && ui.enabled && ui.GetComponent<Camera>().enabled);
+        cameras.Sort((a, b) => b.GetComponent<Camera>().depth.CompareTo(a.GetComponent<Camera>().depth));
+        foreach (UICamera ui in cameras)
+        {
+            Camera cam = ui.GetComponent<Camera>();
+            RaycastHit hit;
+            if (Physics.Raycast(cam.ScreenPointToRay(point), out hit, Mathf.Infinity, cam.cullingMask & ui.eventReceiverMask))
+                return hit.collider.gameObject;
+        }
+        return null;
+    }
+
+    private void Update()
+    {
+        if (mFrame == Time.frameCount || Input.touchCount == 0) return;
+        mFrame = Time.frameCount;
+        Touch touch = Input.GetTouch(0);
+        if (touch.phase == TouchPhase.Began)
+        {
+            mPressed = Raycast(touch.position);
+            mStart = touch.position;
+        }
+        else if (touch.phase == TouchPhase.Ended && mPressed != null)
+        {
+            GameObject pressed = mPressed;
+            mPressed = null;
+            if ((touch.position - mStart).magnitude <= touchClickThreshold && Raycast(touch.position) == pressed)
+                pressed.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        }
+        else if (touch.phase == TouchPhase.Canceled) mPressed = null;
     }
 }
 

@@ -235,6 +235,7 @@ public static partial class Scenes
         var blocker = overlay.overlay.AddComponent<BoxCollider>();
         blocker.size = new Vector3(800, 480, 1);
         blocker.enabled = false;
+        IngameSettings(ui.transform);
 
         var details = Make("CardDetailsManager").AddComponent<CardDetailsManager>();
         details.transform.localPosition = new Vector3(0, 0, -300);

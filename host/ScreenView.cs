@@ -28,6 +28,14 @@ public static class ScreenView
         return collider != null && collider.enabled;
     }
 
+    /// In front of a camera that sees it, or seen by none: what the game moves behind the cameras is away.
+    static bool InFront(GameObject go)
+    {
+        var cameras = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy).Select(o => o.GetComponent<Camera>())
+            .Where(c => c != null && c.enabled && (c.cullingMask & (1 << go.layer)) != 0).ToList();
+        return cameras.Count == 0 || cameras.Any(c => c.WorldToViewportPoint(go.transform.position).z > 0);
+    }
+
     static string lastMessages = "";
 
     /// Prints what the info bar and the popups ask, each time it changes, as a player would read it.
@@ -53,7 +61,7 @@ public static class ScreenView
     public static void Show()
     {
         Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
-        foreach (var go in Engine.AllObjects().Where(o => o != null && o.activeInHierarchy))
+        foreach (var go in Engine.AllObjects().Where(o => o != null && o.activeInHierarchy && InFront(o)))
         {
             var parts = new List<string>();
             var text = go.GetComponent<TextMesh>();

@@ -1,0 +1,55 @@
+using UnityEngine;
+using Xunit;
+
+/// The game screen's settings panel as the host builds it.
+public class SettingsTests
+{
+    static void escape()
+    {
+        Engine.SetInput(null, null, new[] { KeyCode.Escape });
+        Engine.Step(1f / 30);
+    }
+
+    static void click(string button)
+    {
+        GameObject.Find(button).GetComponent<SimpleButton>().CallClickEvent();
+    }
+
+    static float secondsOfMovingRolesBack(CommonGameOutput output)
+    {
+        bool done = false;
+        float start = Time.time;
+        output.movePhasesBack(() => done = true, true);
+        while (!done)
+        {
+            Engine.Step(1f / 30);
+        }
+        return Time.time - start;
+    }
+
+    [Fact]
+    public void theBackKeyOpensThePanelThatHoldsTheGameAndItsButtonsChangeTheStoredSpeedAndVolume()
+    {
+        GameScreenTests.loadGameScreen(GameScreenTests.config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL));
+        StartTests.run(6f);
+        var output = GameObject.Find("IPhoneGameOutput").GetComponent<CommonGameOutput>();
+        float normal = secondsOfMovingRolesBack(output);
+
+        escape();
+        Assert.True(GameManager.isPaused());
+        click("speedButton");
+        click("sfxButton");
+        Assert.Equal(3, StorageManager.getInstance().getIntValue("animation_speed_setting"));
+        Assert.Equal(0f, StorageManager.getInstance().getFloatValue("sfxVolume"));
+        Assert.Equal(0f, AudioController.Instance.GetVolume(AudioController.VolumeType.SFX));
+        bool held = true;
+        output.movePhasesBack(() => held = false, true);
+        StartTests.run(5f);
+        Assert.True(held);
+
+        escape();
+        StartTests.run(0.1f);
+        Assert.False(held);
+        Assert.InRange(secondsOfMovingRolesBack(output) / normal, 0.4f, 0.6f);
+    }
+}

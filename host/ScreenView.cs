@@ -28,6 +28,14 @@ public static class ScreenView
         return collider != null && collider.enabled;
     }
 
+    /// In front of a camera that sees it, or seen by none: what the game moves behind the cameras is away.
+    static bool InFront(GameObject go)
+    {
+        var cameras = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy).Select(o => o.GetComponent<Camera>())
+            .Where(c => c != null && c.enabled && (c.cullingMask & (1 << go.layer)) != 0).ToList();
+        return cameras.Count == 0 || cameras.Any(c => c.WorldToViewportPoint(go.transform.position).z > 0);
+    }
+
     static string lastMessages = "";
 
     /// Prints what the info bar and the popups ask, each time it changes, as a player would read it.
@@ -160,7 +168,7 @@ public static class ScreenView
         var shown = new HashSet<GameObject>();
         foreach (var go in InHierarchyOrder().ToList())
         {
-            if (shown.Contains(go))
+            if (shown.Contains(go) || !InFront(go))
             {
                 continue;
             }
@@ -191,7 +199,7 @@ public static class ScreenView
     /// Objects of that name or path end; else NGUI buttons that show that text.
     static IEnumerable<GameObject> Named(string name)
     {
-        var live = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy).ToList();
+        var live = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy && InFront(o)).ToList();
         var named = live.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)).ToList();
         return named.Count > 0 ? named : live.Where(o => IsButton(o) && Texts(o).Contains(name));
     }

@@ -109,4 +109,41 @@ public class GameScreenTests
         var governor = GameLoop.instance.getGame().players.Single(p => p.gouverner);
         Assert.Equal(3, governor.id);
     }
+
+    internal static void tap(string path)
+    {
+        var point = ScreenView.FindTapPoint(path).Value;
+        var touch = new Touch { position = point, phase = TouchPhase.Began };
+        Engine.SetInput(new[] { touch });
+        Engine.Step(1f / 30);
+        touch.phase = TouchPhase.Ended;
+        Engine.SetInput(new[] { touch });
+        Engine.Step(1f / 30);
+    }
+
+    [Fact]
+    public void aDoubleTapOnAHandCardShowsItsNameTextsAndPointsAndATapClosesThem()
+    {
+        loadGameScreen(config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL));
+        StartTests.run(3f);
+        var prefCard = Object.FindObjectsOfType(typeof(PrefCard)).Cast<PrefCard>().First(c => c.context == AbstractCard.Context.HAND && c.card != null);
+        var card = prefCard.card;
+        string path = "_UI/PrefHandFan/" + prefCard.name;
+
+        tap(path);
+        tap(path);
+        StartTests.run(0.5f);
+
+        var details = Object.FindObjectsOfType(typeof(CardDetails)).Cast<CardDetails>().Single();
+        Assert.Equal(Tr._(card.type + "_name"), details.textName.text);
+        Assert.Equal(Tr._(card.type + "_title"), details.textTitle.text);
+        Assert.Equal(card.cost.ToString(), details.textCostRight.text);
+        Assert.Equal(card.victoryPoints == 0 ? "?" : card.victoryPoints.ToString(), details.textVictoryPointsNumber.text);
+        Assert.True(GameManager.isPaused());
+
+        tap("CardDetailsManager/collider");
+        StartTests.run(0.5f);
+        Assert.False(details.gameObject.activeSelf);
+        Assert.False(GameManager.isPaused());
+    }
 }

@@ -166,6 +166,7 @@ public static class ScreenView
     {
         Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
         var shown = new HashSet<GameObject>();
+        var seen = new Dictionary<string, int>();
         foreach (var go in InHierarchyOrder().ToList())
         {
             if (shown.Contains(go) || !InFront(go))
@@ -184,7 +185,9 @@ public static class ScreenView
             }
             if (parts.Count > 0 || button)
             {
-                Console.WriteLine((Reachable(go) ? "* " : "  ") + PathOf(go) + ": " + string.Join(" ", parts));
+                string path = PathOf(go);
+                seen[path] = seen.TryGetValue(path, out int count) ? count + 1 : 1;
+                Console.WriteLine((Reachable(go) ? "* " : "  ") + path + (seen[path] > 1 ? "#" + seen[path] : "") + ": " + string.Join(" ", parts));
             }
         }
     }
@@ -197,10 +200,21 @@ public static class ScreenView
     }
 
     /// Objects of that name or path end; else NGUI buttons that show that text.
+    /// NAME#2 is the second object of that name, as `show` counts them.
     static IEnumerable<GameObject> Named(string name)
     {
-        var live = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy && InFront(o)).ToList();
+        int hash = name.LastIndexOf('#');
+        int nth = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n : 0;
+        if (nth > 0)
+        {
+            name = name.Substring(0, hash);
+        }
+        var live = InHierarchyOrder().Where(o => InFront(o)).ToList();
         var named = live.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)).ToList();
+        if (nth > 0)
+        {
+            return named.Skip(nth - 1).Take(1);
+        }
         return named.Count > 0 ? named : live.Where(o => IsButton(o) && Texts(o).Contains(name));
     }
 

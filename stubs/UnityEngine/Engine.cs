@@ -316,7 +316,11 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) res.Add(g);
                 foreach (Component c in g.components) if (type.IsInstanceOfType(c)) res.Add(c);
             }
-            return res.ToArray();
+            // as in Unity, an array of the type asked for, so that "as Transform[]" works
+            if (!typeof(Object).IsAssignableFrom(type)) return res.ToArray();
+            var typed = (Object[])Array.CreateInstance(type, res.Count);
+            res.CopyTo(typed);
+            return typed;
         }
 
         internal static Camera MainCamera()

@@ -43,6 +43,23 @@ public class HandFan : CardFan
         }
     }
 
+    private bool handOpen;
+
+    private void Start()
+    {
+        Messenger.AddListener<Player>("uiShowPlayersHand", p => { if (p == owner) handOpen = true; });
+        Messenger.AddListener<Player>("uiHidePlayersHand", p => { if (p == owner) handOpen = false; });
+    }
+
+    /** @brief a tap on the fan, not on one of its cards (also passed on by a PassthroughTrigger), opens the hand or closes it */
+    private void OnTouchClick(InputLayer.Hit hit)
+    {
+        if (owner != null && hit.gameObject.transform.parent != transform)
+        {
+            Messenger.Broadcast(handOpen ? "uiHidePlayersHand" : "uiShowPlayersHand", owner);
+        }
+    }
+
     protected override void refresh()
     {
         base.refresh();

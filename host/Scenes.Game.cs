@@ -225,6 +225,7 @@ public static partial class Scenes
         flow.inputCamera = MakeCamera("FlowCamera", flowLayer, 1);
         flow.cardPool = Make("CardPool", flow.transform, 0, 0, flowLayer).AddComponent<CardPool>();
         flow.cardPool.cardPrefabResourceName = "Prefabs/PrefCardFlow";
+        flow.cardPool.isManuallyArranged = true; // the flow's cards are placed by their Flow components
         flow.gapSize = 70;
         LabelButton("uiCloseButtonClick", flow.transform, 300, 180, "uiCloseButtonClick", "Close");
         LabelButton("uiFlowButtonClick", ui.transform, 160, -230, "uiFlowButtonClick", "Cards");
@@ -249,5 +250,6 @@ public static partial class Scenes
         details.collider = Make("collider", details.transform);
         details.collider.AddComponent<BoxCollider>().size = new Vector3(800, 480, 1);
         details.collider.SetActive(false);
+        TutorialObjects(loop);
     }
 }

@@ -47,7 +47,15 @@ public static class ScreenView
                 Console.WriteLine("[info] " + messages);
             }
         }
+        string tutorial = string.Join(" | ", Engine.AllObjects().Where(o => o != null && o.activeInHierarchy && o.layer == ApplicationDefines.LAYER_TUTORIAL)
+            .Select(o => o.GetComponent<TextMesh>()).Where(t => t != null && Visible(t) && t.text.Length > 0).Select(t => t.text.Replace("\n", " ")));
+        if (tutorial != lastTutorial && (lastTutorial = tutorial).Length > 0)
+        {
+            Console.WriteLine("[tutorial] " + tutorial);
+        }
     }
+
+    static string lastTutorial = "";
 
     /// Prints every active object that shows a text or a sprite, and marks what can be tapped with *.
     public static void Show()
@@ -83,7 +91,7 @@ public static class ScreenView
     static IEnumerable<GameObject> Named(string name)
     {
         return Engine.AllObjects().Where(o => o != null && o.activeInHierarchy
-            && (o.name == name || PathOf(o).EndsWith("/" + name)));
+            && (o.name == name || ("/" + PathOf(o)).EndsWith("/" + name)));
     }
 
     /// A screen point where a ray through the camera that sees the object's layer hits that object first.

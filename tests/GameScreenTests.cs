@@ -64,7 +64,7 @@ public class GameScreenTests
         return config;
     }
 
-    internal static void loadGameScreen(GameStartupConfig config)
+    internal static void loadGameScreen(GameStartupConfig config, bool tutorial = false)
     {
         StartTests.startEngine(Scenes.Build);
         Log.instance().isNormalLogLevelEnabled = false;
@@ -72,7 +72,7 @@ public class GameScreenTests
         Application.LoadLevel("bootstrap");
         StartTests.run(0.5f);
         Registry.getInstance().setValue("isNetwork", false);
-        Registry.getInstance().setValue("isTutorial", false);
+        Registry.getInstance().setValue("isTutorial", tutorial);
         Registry.getInstance().setValue("gameStartupConfig", config);
         Application.LoadLevel("Game_Small");
         StartTests.run(0.1f);

@@ -55,7 +55,15 @@ public static class ScreenView
                 Console.WriteLine("[info] " + messages);
             }
         }
+        string tutorial = string.Join(" | ", Engine.AllObjects().Where(o => o != null && o.activeInHierarchy && o.layer == ApplicationDefines.LAYER_TUTORIAL)
+            .Select(o => o.GetComponent<TextMesh>()).Where(t => t != null && Visible(t) && t.text.Length > 0).Select(t => t.text.Replace("\n", " ")));
+        if (tutorial != lastTutorial && (lastTutorial = tutorial).Length > 0)
+        {
+            Console.WriteLine("[tutorial] " + tutorial);
+        }
     }
+
+    static string lastTutorial = "";
 
     static bool IsNguiButton(GameObject go)
     {

@@ -28,15 +28,19 @@ public class AchievementManager : MonoBehaviour
 	}
 
 	void Start() {
-		if(GSP.IsStatusAvailable) {
+		if(GSP.Status != null) {
 			GSP.Status.AchievementsLoadedEvt += achievementsLoaded;
-			GSP.Status.LoadAchievements();
+			GSP.Status.PlayerAuthenticationSucceededEvt += GSP.Status.LoadAchievements;
+			if(GSP.IsStatusAvailable) {
+				GSP.Status.LoadAchievements();
+			}
 		}
 	}
 
 	void OnDestroy() {
 		if(GSP.Status != null) {
 			GSP.Status.AchievementsLoadedEvt -= achievementsLoaded;
+			GSP.Status.PlayerAuthenticationSucceededEvt -= GSP.Status.LoadAchievements;
 		}
 	}
 

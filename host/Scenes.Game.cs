@@ -249,5 +249,6 @@ public static partial class Scenes
         details.collider = Make("collider", details.transform);
         details.collider.AddComponent<BoxCollider>().size = new Vector3(800, 480, 1);
         details.collider.SetActive(false);
+        AchievementBanner();
     }
 }

@@ -28,6 +28,14 @@ public static class ScreenView
         return collider != null && collider.enabled;
     }
 
+    /// In front of a camera that sees it, or seen by none: what the game moves behind the cameras is away.
+    static bool InFront(GameObject go)
+    {
+        var cameras = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy).Select(o => o.GetComponent<Camera>())
+            .Where(c => c != null && c.enabled && (c.cullingMask & (1 << go.layer)) != 0).ToList();
+        return cameras.Count == 0 || cameras.Any(c => c.WorldToViewportPoint(go.transform.position).z > 0);
+    }
+
     static string lastMessages = "";
 
     /// Prints what the info bar and the popups ask, each time it changes, as a player would read it.
@@ -49,41 +57,165 @@ public static class ScreenView
         }
     }
 
-    /// Prints every active object that shows a text or a sprite, and marks what can be tapped with *.
-    public static void Show()
+    static bool IsNguiButton(GameObject go)
     {
-        Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
-        foreach (var go in Engine.AllObjects().Where(o => o != null && o.activeInHierarchy))
+        return go.GetComponent<UIButtonMessage>() != null || go.GetComponent<UICheckbox>() != null;
+    }
+
+    /// A button of the game (SimpleButton) or of NGUI (UIButtonMessage, UICheckbox).
+    static bool IsButton(GameObject go)
+    {
+        return go.GetComponent<SimpleButton>() != null || IsNguiButton(go);
+    }
+
+    /// Marked with *: it has a collider, and its taps get through. NGUI buttons take them from UICamera; the
+    /// others from the InputLayer, which views such as the rules switch off while they are shown.
+    static bool Reachable(GameObject go)
+    {
+        return Tappable(go) && (IsNguiButton(go) || InputLayer.instance == null || InputLayer.instance.isActive());
+    }
+
+    /// The camera of the highest depth that sees the object's layer.
+    static Camera CameraFor(GameObject target)
+    {
+        return Engine.AllObjects().Where(o => o != null && o.activeInHierarchy)
+            .Select(o => o.GetComponent<Camera>())
+            .Where(c => c != null && c.enabled && (c.cullingMask & (1 << target.layer)) != 0)
+            .OrderByDescending(c => c.depth).FirstOrDefault();
+    }
+
+    /// An NGUI widget is shown when it is not transparent and its rectangle lies at least in part inside the view
+    /// of the camera that sees its layer: a scrolled text shows the part in view.
+    static bool OnScreen(UIWidget widget)
+    {
+        var camera = CameraFor(widget.gameObject);
+        if (camera == null || widget.color.a <= 0f)
         {
-            var parts = new List<string>();
-            var text = go.GetComponent<TextMesh>();
-            if (text != null && Visible(text) && text.text.Length > 0)
+            return false;
+        }
+        Vector2 size = widget.relativeSize, offset = widget.pivotOffset;
+        float left = offset.x * size.x, top = offset.y * size.y;
+        Vector3 a = camera.WorldToScreenPoint(widget.transform.TransformPoint(new Vector3(left, top - size.y, 0)));
+        Vector3 b = camera.WorldToScreenPoint(widget.transform.TransformPoint(new Vector3(left + size.x, top, 0)));
+        return Math.Max(a.x, b.x) > 0 && Math.Min(a.x, b.x) < UnityEngine.Screen.width
+            && Math.Max(a.y, b.y) > 0 && Math.Min(a.y, b.y) < UnityEngine.Screen.height;
+    }
+
+    /// The texts and sprite names the object itself shows.
+    static List<string> Parts(GameObject go)
+    {
+        var parts = new List<string>();
+        var text = go.GetComponent<TextMesh>();
+        if (text != null && Visible(text) && text.text.Length > 0)
+        {
+            parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
+        }
+        var label = go.GetComponent<UILabel>();
+        if (label != null && label.text.Length > 0 && OnScreen(label))
+        {
+            parts.Add("\"" + label.text.Replace("\n", " ") + "\"");
+        }
+        var sprite = go.GetComponent<BatchedSprite>();
+        if (sprite != null && sprite.isVisible() && !string.IsNullOrEmpty(sprite.spriteName))
+        {
+            parts.Add("[" + sprite.spriteName + "]");
+        }
+        var uiSprite = go.GetComponent<UISprite>();
+        if (uiSprite != null && uiSprite.spriteName.Length > 0 && OnScreen(uiSprite))
+        {
+            parts.Add("[" + uiSprite.spriteName + "]");
+        }
+        var card = go.GetComponent<PrefCard>();
+        if (card != null && card.card != null && SelectionManager.instance != null)
+        {
+            var state = SelectionManager.instance.getCardSelectionState(card.card);
+            if (state == SelectionManager.SelectionState.Focused) parts.Add("(can choose)");
+            if (state == SelectionManager.SelectionState.FocusedAndSelected) parts.Add("(chosen)");
+        }
+        return parts;
+    }
+
+    /// The objects under an NGUI button: their widgets are shown on the button's line.
+    static IEnumerable<GameObject> Below(GameObject go)
+    {
+        return go.GetComponentsInChildren<Transform>().Select(t => t.gameObject).Where(o => o != go && o.activeInHierarchy);
+    }
+
+    /// The active objects, each followed by the objects under it.
+    static IEnumerable<GameObject> InHierarchyOrder()
+    {
+        var stack = new Stack<Transform>(Engine.AllObjects().Where(o => o != null && o.transform.parent == null)
+            .Select(o => o.transform).Reverse());
+        while (stack.Count > 0)
+        {
+            var t = stack.Pop();
+            if (!t.gameObject.activeInHierarchy)
             {
-                parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
+                continue;
             }
-            var sprite = go.GetComponent<BatchedSprite>();
-            if (sprite != null && sprite.isVisible() && !string.IsNullOrEmpty(sprite.spriteName))
+            yield return t.gameObject;
+            foreach (var child in t.Cast<Transform>().Reverse())
             {
-                parts.Add("[" + sprite.spriteName + "]");
-            }
-            var card = go.GetComponent<PrefCard>();
-            if (card != null && card.card != null && SelectionManager.instance != null)
-            {
-                var state = SelectionManager.instance.getCardSelectionState(card.card);
-                if (state == SelectionManager.SelectionState.Focused) parts.Add("(can choose)");
-                if (state == SelectionManager.SelectionState.FocusedAndSelected) parts.Add("(chosen)");
-            }
-            if (parts.Count > 0 || (Tappable(go) && go.GetComponent<SimpleButton>() != null))
-            {
-                Console.WriteLine((Tappable(go) ? "* " : "  ") + PathOf(go) + ": " + string.Join(" ", parts));
+                stack.Push(child);
             }
         }
     }
 
+    /// Prints every active object that shows a text or a sprite, and marks what can be tapped with *.
+    public static void Show()
+    {
+        Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
+        var shown = new HashSet<GameObject>();
+        var seen = new Dictionary<string, int>();
+        foreach (var go in InHierarchyOrder().ToList())
+        {
+            if (shown.Contains(go) || !InFront(go))
+            {
+                continue;
+            }
+            var parts = Parts(go);
+            bool button = Tappable(go) && IsButton(go);
+            if (button && IsNguiButton(go))
+            {
+                foreach (var child in Below(go))
+                {
+                    parts.AddRange(Parts(child));
+                    shown.Add(child);
+                }
+            }
+            if (parts.Count > 0 || button)
+            {
+                string path = PathOf(go);
+                seen[path] = seen.TryGetValue(path, out int count) ? count + 1 : 1;
+                Console.WriteLine((Reachable(go) ? "* " : "  ") + path + (seen[path] > 1 ? "#" + seen[path] : "") + ": " + string.Join(" ", parts));
+            }
+        }
+    }
+
+    /// The texts of the labels on and under the object.
+    static IEnumerable<string> Texts(GameObject go)
+    {
+        return go.GetComponentsInChildren<UILabel>().Select(l => l.text)
+            .Concat(go.GetComponentsInChildren<TextMesh>().Select(t => t.text));
+    }
+
+    /// Objects of that name or path end; else NGUI buttons that show that text.
+    /// NAME#2 is the second object of that name, as `show` counts them.
     static IEnumerable<GameObject> Named(string name)
     {
-        return Engine.AllObjects().Where(o => o != null && o.activeInHierarchy
-            && (o.name == name || PathOf(o).EndsWith("/" + name)));
+        int hash = name.LastIndexOf('#');
+        int nth = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n : 0;
+        if (nth > 0)
+        {
+            name = name.Substring(0, hash);
+        }
+        var live = InHierarchyOrder().Where(o => InFront(o)).ToList();
+        var named = live.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)).ToList();
+        if (nth > 0)
+        {
+            return named.Skip(nth - 1).Take(1);
+        }
+        return named.Count > 0 ? named : live.Where(o => IsButton(o) && Texts(o).Contains(name));
     }
 
     /// A screen point where a ray through the camera that sees the object's layer hits that object first.
@@ -97,10 +229,7 @@ public static class ScreenView
         }
         foreach (var target in candidates)
         {
-            var camera = Engine.AllObjects().Where(o => o != null && o.activeInHierarchy)
-                .Select(o => o.GetComponent<Camera>())
-                .Where(c => c != null && c.enabled && (c.cullingMask & (1 << target.layer)) != 0)
-                .OrderByDescending(c => c.depth).FirstOrDefault();
+            var camera = CameraFor(target);
             if (camera == null)
             {
                 continue;

@@ -15,7 +15,8 @@ public static class GameSerialization
     public static void storeCurrentState(FSMGameLoop fsm, CurrentRequestedInput currentRequestedInput)
     {
         string prefix = currentPrefix();
-        if (prefix == "restoreTutorial" && (TutorialMananger.instance == null || !TutorialMananger.instance.isAllowedToStoreResumeInfos()))
+        // a resumed tutorial has no tutorial manager: its script was over when it was stored
+        if (prefix == "restoreTutorial" && TutorialMananger.instance != null && !TutorialMananger.instance.isAllowedToStoreResumeInfos())
         {
             return;
         }

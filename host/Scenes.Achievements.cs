@@ -1,5 +1,6 @@
-// The achievement banner of the game screen: it slides in at the top of the screen with the achievement's text
-// (AchievementPopup) and out again; the host prints each text as it slides in, as "[achievement] TEXT".
+// The achievement banner of the game screen: it comes in at the top of the screen with the achievement's text
+// (AchievementPopup) and goes away again, behind the camera; the host prints each text as it comes in, as
+// "[achievement] TEXT".
 using System;
 using UnityEngine;
 
@@ -10,7 +11,7 @@ public static partial class Scenes
         var banner = Make("AchievementPopup");
         var slide = banner.AddComponent<PositionPingPong>();
         slide.basePosition = new Vector3(0, 200, -200);
-        slide.awayPosition = new Vector3(0, 320, -200);
+        slide.awayPosition = new Vector3(0, 200, -1000);
         var popup = banner.AddComponent<AchievementPopup>();
         popup.background = Make("background", banner.transform);
         popup.text = MakeText("text", banner.transform, 0, 0);
@@ -18,7 +19,7 @@ public static partial class Scenes
     }
 }
 
-/// Prints the banner's text each time the banner slides in.
+/// Prints the banner's text each time the banner comes in.
 public class AchievementBannerPrinter : MonoBehaviour
 {
     bool shown;

@@ -252,5 +252,6 @@ public static partial class Scenes
         details.collider.AddComponent<BoxCollider>().size = new Vector3(800, 480, 1);
         details.collider.SetActive(false);
         TutorialObjects(loop);
+        AchievementBanner();
     }
 }

@@ -112,6 +112,21 @@ public static partial class Scenes
         return node;
     }
 
+    static GameObject YesNoNode(string name, Transform parent)
+    {
+        var node = Make(name, parent);
+        node.AddComponent<MeshRenderer>();
+        node.AddComponent<TextMesh>();
+        foreach (var answer in new[] { "yesButton", "noButton" })
+        {
+            var button = Button(answer, node.transform, 0, answer == "yesButton" ? 0 : -50, answer == "yesButton" ? "uiInfoBarYesButtonClick" : "uiInfoBarNoButtonClick");
+            button.GetComponent<BatchedSprite>().originalSize = new Vector2(90, 36);
+            button.gameObject.AddComponent<MeshRenderer>();
+            button.gameObject.AddComponent<TextMesh>();
+        }
+        return node;
+    }
+
     static InfoBarNew InfoBar(Transform ui, GameObject handFan)
     {
         var bar = Make("PrefInfoBarNew", ui, 300, 0).AddComponent<InfoBarNew>();
@@ -131,12 +146,9 @@ public static partial class Scenes
         var table = Make("PrefPhaseTable", bar.phasenAuswahl.transform).AddComponent<PhaseTableInfoBar>();
         table.phaseButtons = RoleButtons(table.transform, 0, 90, -45, true);
 
-        bar.bibliothek = Node("bibliothek", bar.transform);
-        LabelButton("yesButton", bar.bibliothek.transform, 0, 0, "uiInfoBarYesButtonClick");
-        LabelButton("noButton", bar.bibliothek.transform, 0, -50, "uiInfoBarNoButtonClick");
-        bar.kapelle = Node("kapelle", bar.transform);
-        LabelButton("yesButton", bar.kapelle.transform, 0, 0, "uiInfoBarYesButtonClick");
-        LabelButton("noButton", bar.kapelle.transform, 0, -50, "uiInfoBarNoButtonClick");
+        // the yes/no questions write their texts while hidden: onto the node and the buttons themselves
+        bar.bibliothek = YesNoNode("bibliothek", bar.transform);
+        bar.kapelle = YesNoNode("kapelle", bar.transform);
         bar.gouverner = Node("gouverner", bar.transform);
         MakeText("round", bar.gouverner.transform, 0, 90);
 

@@ -112,13 +112,7 @@ public class GameScreenTests
 
     internal static void tap(string path)
     {
-        var point = ScreenView.FindTapPoint(path).Value;
-        var touch = new Touch { position = point, phase = TouchPhase.Began };
-        Engine.SetInput(new[] { touch });
-        Engine.Step(1f / 30);
-        touch.phase = TouchPhase.Ended;
-        Engine.SetInput(new[] { touch });
-        Engine.Step(1f / 30);
+        InputTests.touch(ScreenView.FindTapPoint(path).Value);
     }
 
     [Fact]

@@ -29,7 +29,13 @@ public class InputTests
     static void tap(float x)
     {
         Vector3 point = camera.WorldToScreenPoint(new Vector3(x, 0, 0));
-        var touch = new Touch { position = new Vector2(point.x, point.y), phase = TouchPhase.Began };
+        touch(new Vector2(point.x, point.y));
+    }
+
+    /// A finger touches the screen point and lifts again in the next frame.
+    internal static void touch(Vector2 point)
+    {
+        var touch = new Touch { position = point, phase = TouchPhase.Began };
         Engine.SetInput(new[] { touch });
         Engine.Step(1f / 30);
         touch.phase = TouchPhase.Ended;

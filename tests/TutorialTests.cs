@@ -31,12 +31,7 @@ public class TutorialTests
     /// A finger touches the middle of the screen.
     static void touch()
     {
-        var touch = new Touch { position = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2), phase = TouchPhase.Began };
-        Engine.SetInput(new[] { touch });
-        Engine.Step(1f / 30);
-        touch.phase = TouchPhase.Ended;
-        Engine.SetInput(new[] { touch });
-        Engine.Step(1f / 30);
+        InputTests.touch(new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2));
     }
 
     static void tapHand()

@@ -83,7 +83,7 @@ public static class ScreenView
     static IEnumerable<GameObject> Named(string name)
     {
         return Engine.AllObjects().Where(o => o != null && o.activeInHierarchy
-            && (o.name == name || PathOf(o).EndsWith("/" + name)));
+            && (o.name == name || ("/" + PathOf(o)).EndsWith("/" + name)));
     }
 
     /// A screen point where a ray through the camera that sees the object's layer hits that object first.

@@ -205,6 +205,7 @@ public static partial class Scenes
         output.playArea = playArea;
         output.priceDisplay = priceDisplay;
         output.infoBarNew = InfoBar(ui.transform, handFan.gameObject);
+        BoardViews(ui.transform, output.infoBarNew, phaseTable);
         output.spriteAufseher = "iphone/gfe_sj_iphone_playscreen_icon_aufseher";
         output.spriteBaumeister = "iphone/gfe_sj_iphone_playscreen_icon_baumeister";
         output.spriteGoldsucher = "iphone/gfe_sj_iphone_playscreen_icon_goldsucher";

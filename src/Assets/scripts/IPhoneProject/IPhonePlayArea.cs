@@ -50,16 +50,19 @@ public class IPhonePlayArea : MonoBehaviour, GraphicalPlayArea
 	{
 		var list = new List<Player>();
 		list.Add(mainPlayer.player);
+		Player active = mainPlayer.isActive ? mainPlayer.player : null;
 		
 		foreach (var opponent in opponents)
 		{
 			list.Add(opponent.player);
+			active = opponent.isActive ? opponent.player : active;
 		}
 		
 		list.Add(list[0]);
 		list.RemoveAt(0);
 		
 		mainPlayer.player = list[0];
+		mainPlayer.isActive = mainPlayer.player == active;
 		this.mainPlayerHand.setPlayersHand(mainPlayer.player);
 		mainPlayerHand.close();
 		this.handFan.player = mainPlayer.player;
@@ -69,6 +72,7 @@ public class IPhonePlayArea : MonoBehaviour, GraphicalPlayArea
 		foreach (var opponent in opponents)
 		{
 			opponent.player = list[0];
+			opponent.isActive = opponent.player == active;
 			list.RemoveAt(0);
 		}
 	}

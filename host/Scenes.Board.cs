@@ -25,8 +25,10 @@ public static partial class Scenes
         }
 
         // the info bar stands in front of the overlay that an open card flow lays over the board, so that its
-        // buttons answer while the flow is open; minimised, only its restore button is left on the screen
-        bar.transform.localPosition = bar.upperPosition = bar.lowerPosition = new Vector3(300, 0, -250);
+        // buttons answer while the flow is open; for a choice from the flow it stands above the band of cards and
+        // clear of the flow's Close button; minimised, only its restore button is left on the screen
+        bar.transform.localPosition = bar.lowerPosition = new Vector3(300, 0, -250);
+        bar.upperPosition = new Vector3(120, 110, -250);
         bar.minimizedPosition = new Vector3(320, -300, -250);
         var glow = bar.minimizeButtonGlow.AddComponent<BatchedSprite>();
         glow.spriteName = "common_assets/gfe_sj_common_playscreen_popup_minimize_button_glow";

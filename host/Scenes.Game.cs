@@ -226,6 +226,7 @@ public static partial class Scenes
         flow.inputCamera = MakeCamera("FlowCamera", flowLayer, 1);
         flow.cardPool = Make("CardPool", flow.transform, 0, 0, flowLayer).AddComponent<CardPool>();
         flow.cardPool.cardPrefabResourceName = "Prefabs/PrefCardFlow";
+        flow.cardPool.isManuallyArranged = true;
         flow.gapSize = 70;
         LabelButton("uiCloseButtonClick", flow.transform, 300, 180, "uiCloseButtonClick", "Close");
         LabelButton("uiFlowButtonClick", ui.transform, 160, -230, "uiFlowButtonClick", "Cards");

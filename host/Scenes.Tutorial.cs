@@ -114,34 +114,9 @@ public static partial class Scenes
             trigger.AddComponent<PassthroughTrigger>().passthroughClicks = true;
             trigger.AddComponent<AssignHandPassthroughTrigger>();
         }
-        if (ui.Find("PrefIPhoneOpponentPlayArea") == null)
-        {
-            OpponentPlayArea(ui);
-        }
-
         // a touch in the middle of the screen, seen by no camera of the game's input
         const int screenLayer = 30;
         MakeCamera("ScreenCamera", screenLayer, -1);
         Make("screen", null, 0, 0, screenLayer).AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
-    }
-
-    /// An opponent's buildings, shown over the board when the opponent is tapped.
-    static void OpponentPlayArea(Transform ui)
-    {
-        var go = Make("PrefIPhoneOpponentPlayArea", ui);
-        go.transform.localPosition = new Vector3(0, 0, -250);
-        go.AddComponent<CardPool>();
-        var area = go.AddComponent<IPhoneOpponentPlayArea>();
-        area.background = Sprite("background", go.transform, 0, 0, "iphone/opponent_playfield", 700, 300, true);
-        area.flag = Sprite("flag", go.transform, -320, 120, "", 40, 40, true);
-        area.overlay = Make("overlay", go.transform);
-        area.cardScale = 1;
-        // the first row of buildings goes from marker 0 to 1, the second from 2 to 3
-        area.cardOrientationMarkers = new List<GameObject>
-        {
-            Make("marker0", go.transform, -250, 60), Make("marker1", go.transform, 250, 60),
-            Make("marker2", go.transform, -250, -60), Make("marker3", go.transform, 250, -60),
-        };
-        area.cardOrientationMarkers.ForEach(m => m.transform.localPosition += new Vector3(0, 0, -5));
     }
 }

@@ -75,6 +75,10 @@ public class NetworkManager : MonoBehaviour
 
                 GPGManager.authenticationSucceededEvent += _instance.InitGPGNetGameProvider;
             }
+            else
+            {
+                _instance.InitGPGNetGameProvider(null);
+            }
         }
 
         return _instance;
@@ -143,13 +147,10 @@ public class NetworkManager : MonoBehaviour
             removeCallbacks();
 
             Registry.getInstance().setValue("isNetwork", true);
-            MultiplayerGameRouter.instance().join(() =>
-            {
-                isConnectedToMatch = true;
-                Log.instance().write("NETMNG", string.Format("invite matchmaking found a match"));
+            isConnectedToMatch = true;
+            Log.instance().write("NETMNG", string.Format("invite matchmaking found a match"));
 
-                if (evInviteRequestWasReceived != null) evInviteRequestWasReceived();
-            });                       
+            if (evInviteRequestWasReceived != null) evInviteRequestWasReceived();
         });
 
         removeCallbacks = () =>

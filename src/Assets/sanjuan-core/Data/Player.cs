@@ -48,8 +48,8 @@ namespace sanjuan
 		public bool alreadyUsedHisBibliothek;
 		public int victoryPointsOverbuildByCrane;
 		public List<Effect.Phase> lastChosenPhases = new List<Effect.Phase>();
-		public float extendedTimeout;
-		public float standartTimeout;
+		public float extendedTimeout = 60f;
+		public float standartTimeout = 30f;
 		public int aiImage;
 		public AIPlayerFactory.Strength aiStrength;
 

@@ -204,8 +204,6 @@ public class ReliableNetworkLayer : MonoBehaviour {
 				output.sendRawMessageToPeers(pi.senderId, Message.toBuffer (ack));
 
 				pi.lastAckSequenceNr = expectedMessageNr;
-
-				removeOlderMessagesIncluding(m.senderId, m.sequenceNr - 1);
 			} else if (m.sequenceNr < expectedMessageNr) {
 				Log.instance().write("RNETL", "old message received: " + m);
 				var ack2 = new Message(Message.Type.ACK_DATA, output.getOwnId (), m.sequenceNr, new byte[0]);

@@ -811,7 +811,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 		sendMessageToAll(gameData);
 		
 		//send meta data
-		var startingPlayerId = config.startingPlayer + 1; //+1 because we count from 1 (0 is a warning, the player will get "random")
+		var startingPlayerId = config.playerTypes.Take(config.startingPlayer + 1).Count(t => t != ApplicationDefines.PlayerType.NONE); // the id given to the starting slot's player above
 		var maxPoints = 1;
 		var config2 = new NetworkMessageConfig(startingPlayerId, maxPoints, aiPlayerIdMap, aiStrengthMap, aiImagesStrengthMap, false); //starting player must be FIRST
 		sendMessageToAll(config2);

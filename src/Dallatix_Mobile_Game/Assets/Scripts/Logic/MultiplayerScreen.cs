@@ -204,6 +204,7 @@ public class MultiplayerScreen : MonoBehaviour
             foreach (var id in conf.gamecenterPlayerIds)
                 Log.instance().write("MENUSCR", "GCID " + id);
 
+            NetworkManager.instance().storeConnectedPlayerList();
             MultiplayerGameRouter.instance().host(conf);
 
         }, delegate() {            

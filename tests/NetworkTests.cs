@@ -234,4 +234,38 @@ public class NetworkTests
         Assert.Equal(3, sent.startingPlayerId); // the computer player of the last seat is the third player
         Assert.True(sent.playerIdAIStrengthMap.ContainsKey(3));
     }
+    [Fact]
+    public void aStoredDecisionGoesOnlyToTheRequestOfThePlayerWhoMadeItWhenTheGameAsksForIt()
+    {
+        StartTests.startEngine(null);
+        Log.instance().isNormalLogLevelEnabled = false;
+        var router = MultiplayerGameRouter.instance();
+        StartTests.run(0.2f);
+        var game = CoreGameTests.newGame(7, AIPlayerFactory.Strength.EASY, AIPlayerFactory.Strength.EASY, AIPlayerFactory.Strength.EASY);
+        Player alice = game.players[1], carmen = game.players[2];
+        alice.type = Player.Type.RemoteHuman;
+        carmen.type = Player.Type.RemoteAI;
+        var peer = new FSMPeer();
+        var machine = typeof(FSMPeer).GetField("stateMachine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(peer);
+        machine.GetType().GetMethod("start").Invoke(machine, new object[] { FSMPeer.State.PLAYING });
+        typeof(MultiplayerGameRouter).GetField("fsm", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(router, peer);
+        typeof(MultiplayerGameRouter).GetField("game", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(router, game);
+
+        var applied = new List<string>();
+        Action<Player> ask = p => router.createRemoteSelectCards(p).chooseCards(Player.ChoseCardType.Keep, 1, 1, p.hand.cards.AsReadOnly(), null,
+            (cards, action) => applied.Add(p.name + ":" + cards[0].id));
+        Action<Player> decide = p =>
+        {
+            var message = new NetworkMessageChooseCards(game.actionSequenceNumber, p, p.hand.cards.Take(1).ToList(), SpecialAction.NOTHING) { senderGcId = "bob" };
+            NetworkManager.instance().ProcessMessage(new[] { (byte)message.type }.Concat(Encoding.UTF8.GetBytes(message.toJson())).ToArray());
+        };
+        ask(carmen);
+        decide(alice); // Alice's keep arrives before the game asks her
+        decide(carmen);
+        Assert.Equal(new[] { "p3:" + carmen.hand.cards[0].id }, applied);
+
+        ask(alice);
+        StartTests.run(0.3f);
+        Assert.Equal(new[] { "p3:" + carmen.hand.cards[0].id, "p2:" + alice.hand.cards[0].id }, applied);
+    }
 }

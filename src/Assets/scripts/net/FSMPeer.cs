@@ -261,7 +261,7 @@ public class FSMPeer
 			case CurrentRequestedInput.Type.CHOOSE_CARDS:
 				if (messages.hasMessageOfType(NetworkMessage.Type.CHOOSE_CARDS))
 				{
-					foreach (NetworkMessageChooseCards item2 in messages.enumMessagesOfType<NetworkMessageChooseCards>(NetworkMessage.Type.CHOOSE_CARDS).ToList())
+					foreach (NetworkMessageChooseCards item2 in messages.enumMessagesOfType<NetworkMessageChooseCards>(NetworkMessage.Type.CHOOSE_CARDS).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
 					{
 						resetTimeout();
 						messages.removeMessage(item2);
@@ -272,7 +272,7 @@ public class FSMPeer
 			case CurrentRequestedInput.Type.CHOOSE_USE_BIBLIOTHEK_NOW:
 				if (messages.hasMessageOfType(NetworkMessage.Type.CHOOSE_BIBLIOTHEKNOW))
 				{
-					foreach (NetworkMessageChooseBibliothekNow item3 in messages.enumMessagesOfType<NetworkMessageChooseBibliothekNow>(NetworkMessage.Type.CHOOSE_BIBLIOTHEKNOW).ToList())
+					foreach (NetworkMessageChooseBibliothekNow item3 in messages.enumMessagesOfType<NetworkMessageChooseBibliothekNow>(NetworkMessage.Type.CHOOSE_BIBLIOTHEKNOW).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
 					{
 						resetTimeout();
 						messages.removeMessage(item3);
@@ -283,7 +283,7 @@ public class FSMPeer
 			case CurrentRequestedInput.Type.CHOOSE_PHASE:
 				if (messages.hasMessageOfType(NetworkMessage.Type.CHOOSE_PHASE))
 				{
-					foreach (NetworkMessageChoosePhase item4 in messages.enumMessagesOfType<NetworkMessageChoosePhase>(NetworkMessage.Type.CHOOSE_PHASE).ToList())
+					foreach (NetworkMessageChoosePhase item4 in messages.enumMessagesOfType<NetworkMessageChoosePhase>(NetworkMessage.Type.CHOOSE_PHASE).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
 					{
 						resetTimeout();
 						messages.removeMessage(item4);

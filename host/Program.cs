@@ -3,6 +3,7 @@
 // what the screen shows.
 //
 //   tap NAME      a finger taps the object NAME (a name, the end of a path a/b, or an NGUI button's text)
+//   double NAME   a finger taps the object NAME twice within the double-tap time
 //   key KEY       a key goes down and up (escape)
 //   type TEXT     the phone's keyboard enters TEXT and is done
 //   wait SECONDS  the game runs on for that long
@@ -37,13 +38,14 @@ public static class Program
             string argument = space < 0 ? "" : line.Substring(space + 1).Trim();
             switch (command)
             {
-            case "tap": Tap(argument); break;
+            case "tap": Tap(argument, 1); break;
+            case "double": Tap(argument, 2); break;
             case "key": Key(argument); break;
             case "type": Type(argument); break;
             case "wait": Run(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture)); break;
             case "show": ScreenView.Show(); break;
             case "quit": Application.Quit(); break;
-            default: Console.WriteLine("commands: tap NAME, key KEY, type TEXT, wait SECONDS, show, quit"); break;
+            default: Console.WriteLine("commands: tap NAME, double NAME, key KEY, type TEXT, wait SECONDS, show, quit"); break;
             }
         }
         return 0;
@@ -59,19 +61,23 @@ public static class Program
         }
     }
 
-    static void Tap(string name)
+    /// A finger touches NAME that many times, one frame down and one up each, then the game runs on.
+    static void Tap(string name, int taps)
     {
         Vector2? point = ScreenView.FindTapPoint(name);
         if (point == null)
         {
             return;
         }
-        var touch = new Touch { fingerId = 0, position = point.Value, phase = TouchPhase.Began, tapCount = 1 };
-        Engine.SetInput(new[] { touch });
-        Engine.Step(FrameTime);
-        touch.phase = TouchPhase.Ended;
-        Engine.SetInput(new[] { touch });
-        Engine.Step(FrameTime);
+        for (int i = 1; i <= taps; i++)
+        {
+            var touch = new Touch { fingerId = 0, position = point.Value, phase = TouchPhase.Began, tapCount = i };
+            Engine.SetInput(new[] { touch });
+            Engine.Step(FrameTime);
+            touch.phase = TouchPhase.Ended;
+            Engine.SetInput(new[] { touch });
+            Engine.Step(FrameTime);
+        }
         Run(1f);
     }
 

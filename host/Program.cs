@@ -1,6 +1,6 @@
-// The host example: it does Unity's part for the game. It builds the start scene (Bootstrap) and each scene
-// the game loads, runs the frames, and turns typed lines into taps, key presses and keyboard text, printing
-// what the screen shows.
+// The host example: it does Unity's part for the game. It builds the phone's first scene (AndroidObbDownloader,
+// which goes on to bootstrap) and each scene the game loads, runs the frames, and turns typed lines into taps,
+// key presses and keyboard text, printing what the screen shows.
 //
 //   tap NAME      a finger taps the object NAME (a name, the end of a path a/b, or an NGUI button's text)
 //   double NAME   a finger taps the object NAME twice within the double-tap time
@@ -21,7 +21,7 @@ public static class Program
     {
         Engine.SceneBuilder = Scenes.Build;
         Scenes.RegisterPrefabs();
-        Application.LoadLevel("bootstrap");
+        Application.LoadLevel("AndroidObbDownloader");
         Run(2f);
 
         string line;

@@ -6,7 +6,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// The program's start, as the host runs it: the bootstrap scene's object, then the main menu.
+/// The program's start, as the host runs it: the phone's first scene, the bootstrap scene's object, then the main menu.
 public class StartTests
 {
     internal static void startEngine(Action<string> sceneBuilder)
@@ -25,12 +25,16 @@ public class StartTests
     }
 
     [Fact]
-    public void bootstrapSetsUpTheServicesAndLoadsTheMainMenu()
+    public void theFirstSceneGoesOnToBootstrapWhichSetsUpTheServicesAndLoadsTheMainMenu()
     {
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        startEngine(scene => { if (scene == "bootstrap") new GameObject("Bootstrap").AddComponent<Bootstrap>(); });
-        Application.LoadLevel("bootstrap");
+        startEngine(scene =>
+        {
+            if (scene == "AndroidObbDownloader") new GameObject("AndroidObbDownloader").AddComponent<AndroidObbDownloader>();
+            if (scene == "bootstrap") new GameObject("Bootstrap").AddComponent<Bootstrap>();
+        });
+        Application.LoadLevel("AndroidObbDownloader");
         run(0.5f);
         System.Globalization.CultureInfo.CurrentCulture = culture;
 

@@ -70,10 +70,11 @@ public static class ScreenView
         return go.GetComponent<UIButtonMessage>() != null || go.GetComponent<UICheckbox>() != null;
     }
 
-    /// A button of the game (SimpleButton) or of NGUI (UIButtonMessage, UICheckbox).
+    /// A button of the game (SimpleButton), of NGUI (UIButtonMessage, UICheckbox) or of the system popup.
     static bool IsButton(GameObject go)
     {
-        return go.GetComponent<SimpleButton>() != null || IsNguiButton(go);
+        return go.GetComponent<SimpleButton>() != null || IsNguiButton(go)
+            || go.transform.parent != null && go.transform.parent.GetComponent<SystemPopup>() != null;
     }
 
     /// Marked with *: it has a collider, and its taps get through. NGUI buttons take them from UICamera; the

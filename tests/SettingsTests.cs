@@ -52,4 +52,19 @@ public class SettingsTests
         Assert.False(held);
         Assert.InRange(secondsOfMovingRolesBack(output) / normal, 0.4f, 0.6f);
     }
+
+    [Fact]
+    public void theMusicButtonTurnsThePlayingMusicDownToNothingAndUpAgain()
+    {
+        GameScreenTests.loadGameScreen(GameScreenTests.config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL));
+        StartTests.run(1f);
+        var music = GameObject.Find("Music").GetComponent<AudioSource>();
+        Assert.True(music.isPlaying);
+        click("mxButton");
+        StartTests.run(0.1f);
+        Assert.Equal(0f, music.volume);
+        click("mxButton");
+        StartTests.run(0.1f);
+        Assert.Equal(1f / 3, music.volume, 3);
+    }
 }

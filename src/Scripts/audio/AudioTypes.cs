@@ -33,7 +33,11 @@ public class SoundAudioItem : MonoBehaviour
     }
 }
 
-/** @brief marks the audio object that plays the music */
+/** @brief marks the audio object that plays the music, and keeps its volume at the music's volume */
 public class MusicAudioItem : MonoBehaviour
 {
+    private void Update()
+    {
+        GetComponent<AudioSource>().volume = AudioController.Instance.CalculateMusicVolume();
+    }
 }

@@ -140,5 +140,7 @@ public static partial class Scenes
         }
         var back = NguiButton("jumpToMainMenu", root.transform, 280, -180, root);
         back.gameObject.AddComponent<ClickByKey>().Key = KeyCode.Escape;
+        AchievementBanner();
+        root.AddComponent<CreditsScreen>();
     }
 }

@@ -85,4 +85,19 @@ public class AchievementTests
         Assert.Equal(counters.getIntValue("solo_wins"), posted["ACHIEVEMENT_ID_SOLO_WINS"], 3);
         Assert.Contains(Tr._("achievement_win_ai_easy"), bannerTexts.Concat(banner.queuedAchievements));
     }
+
+    [Fact]
+    public void theCreditsShowAndPostTheirAchievement()
+    {
+        StartTests.startEngine(Scenes.Build);
+        Scenes.RegisterPrefabs();
+        Application.LoadLevel("bootstrap");
+        StartTests.run(0.5f);
+        Messenger.Broadcast("uiStartGarroza");
+        StartTests.run(3f);
+
+        Assert.Equal("Credits", Application.loadedLevelName);
+        Assert.Equal(100f, achievements()["ACHIEVEMENT_ID_CREDITS"]);
+        Assert.Contains("credits", GameObject.Find("AchievementPopup").GetComponent<AchievementPopup>().text.text);
+    }
 }

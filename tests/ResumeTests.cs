@@ -68,6 +68,10 @@ public class ResumeTests
         Assert.Equal(left, board(GameLoop.instance.getGame()));
         Assert.Equal(new[] { open }, asked);
         Assert.All(GameLoop.instance.getGame().players.Skip(1), p => Assert.Equal(Player.Type.LocalAI, p.type));
+        var taken = GameLoop.instance.getGame().players.SelectMany(p => p.lastChosenPhases).OrderBy(p => p).ToList();
+        var table = (PhaseTable)Object.FindObjectOfType(typeof(PhaseTable));
+        Assert.NotEmpty(taken);
+        Assert.Equal(taken, table.phaseButtons.Where(b => b.used).Select(b => b.phase).OrderBy(p => p));
         for (int frame = 0; frame < 30 * 3600 && human.endedGame == null; frame++)
         {
             Engine.Step(1f / 30);

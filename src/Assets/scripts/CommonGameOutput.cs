@@ -737,6 +737,7 @@ using sanjuan;
 				// set role token display - is usually handled during player choice
 				PlayerDisplay playerDisplay = getPlayArea().getPlayerDisplay(player);
 				foreach(Effect.Phase phase in player.lastChosenPhases) {
+					Messenger.Broadcast<Effect.Phase>("uiMarkPhaseButtonUsed", phase);
 					// target
 					Vector3 dst = playerDisplay.getRolePosition(i);
 					GameObject obj = getPlayArea().getPhaseTable().getPhaseTokenGameObject(phase);

@@ -98,18 +98,25 @@ public class CoreGameTests
     }
 
     [Fact]
-    public void theMonteCarloAIPlaysAGameToItsEnd()
+    public void theMonteCarloAISearchingToTheGamesEndPlaysItsLastRoundsToTheEnd()
     {
-        var game = newGame(4, AIPlayerFactory.Strength.MEDIUM, AIPlayerFactory.Strength.MEDIUM);
-        var output = new EndCatcher();
-        play(game, output, new AIPlayerMonteCarlo(run => run < 2), AIPlayerFactory.createAI(AIPlayerFactory.Strength.MEDIUM));
+        var production = new[] { CardDefinition.Type.Zuckermuehle, CardDefinition.Type.Tabakspeicher, CardDefinition.Type.Kaffeeroesterei,
+            CardDefinition.Type.Silberschmelze, CardDefinition.Type.Indigokueperei };
+        for (int seed = 1; seed <= 6; seed++)
+        {
+            var game = newGame(seed, AIPlayerFactory.Strength.MEDIUM, AIPlayerFactory.Strength.MEDIUM);
+            // eleven buildings: the searches of its last rounds meet the game's end
+            game.players[0].playArea.cards.AddRange(Enumerable.Range(0, 10).Select(i => game.deck.searchAndRemoveCardFromDeck(production[i % 5])).ToList());
+            var output = new EndCatcher();
+            play(game, output, new AIPlayerMonteCarlo(run => run < 50), AIPlayerFactory.createAI(AIPlayerFactory.Strength.MEDIUM));
 
-        Assert.Same(game, output.ended);
-        Assert.Equal(110, countCards(game));
-        var cards = game.deck.cards.Concat(game.deck.discardedCards).Concat(game.deck.removedCards)
-            .Concat(game.players.SelectMany(p => p.hand.cards.Concat(p.playArea.cards))).ToList();
-        Assert.All(cards, c => Assert.Same(game.findCardById(c.id), c));
-        Assert.Equal(cards.Count, cards.Select(c => c.id).Distinct().Count());
+            Assert.Same(game, output.ended);
+            Assert.Equal(110, countCards(game));
+            var cards = game.deck.cards.Concat(game.deck.discardedCards).Concat(game.deck.removedCards)
+                .Concat(game.players.SelectMany(p => p.hand.cards.Concat(p.playArea.cards))).ToList();
+            Assert.All(cards, c => Assert.Same(game.findCardById(c.id), c));
+            Assert.Equal(cards.Count, cards.Select(c => c.id).Distinct().Count());
+        }
     }
 
     static readonly Effect.Phase[] preference =

@@ -143,7 +143,7 @@ public class GameState : MonteCarloSearchableGame<GameStateAction> {
 				alreadyListed = true;
 			}
 		}
-		if (!alreadyListed) {
+		if (!alreadyListed && !isFinished()) {
 			throw new Exception("no action possible?");
 		}
 	}

@@ -234,6 +234,7 @@ public class NetworkTests
         Assert.Equal(3, sent.startingPlayerId); // the computer player of the last seat is the third player
         Assert.True(sent.playerIdAIStrengthMap.ContainsKey(3));
     }
+
     [Fact]
     public void aStoredDecisionGoesOnlyToTheRequestOfThePlayerWhoMadeItWhenTheGameAsksForIt()
     {

@@ -59,10 +59,16 @@ public class NetworkTests
         NetworkManager.instance().evNewMessageReceived += m => received.Add(m.senderGcId + ":" + ((NetworkMessageText)m).text);
     }
 
+    /// A message's bytes as the network manager sends them: its type, then its JSON.
+    static byte[] raw(NetworkMessage message)
+    {
+        return new[] { (byte)message.type }.Concat(Encoding.UTF8.GetBytes(message.toJson())).ToArray();
+    }
+
     static void send(ReliableNetworkLayer from, string to, string text)
     {
         var message = new NetworkMessageText(text) { senderGcId = from.output.getOwnId() };
-        from.sendToPeer(to, new[] { (byte)message.type }.Concat(Encoding.UTF8.GetBytes(message.toJson())).ToArray());
+        from.sendToPeer(to, raw(message));
     }
 
     [Fact]
@@ -154,7 +160,7 @@ public class NetworkTests
         foreach (var sent in messages)
         {
             sent.senderGcId = "sender";
-            var bytes = new[] { (byte)sent.type }.Concat(Encoding.UTF8.GetBytes(sent.toJson())).ToArray();
+            var bytes = raw(sent);
             var back = NetworkManager.convertRawBytesToNetworkMessage(bytes);
             Assert.Equal(sent.GetType(), back.GetType());
             Assert.Equal(sent.type, back.type);
@@ -258,7 +264,7 @@ public class NetworkTests
         Action<Player> decide = p =>
         {
             var message = new NetworkMessageChooseCards(game.actionSequenceNumber, p, p.hand.cards.Take(1).ToList(), SpecialAction.NOTHING) { senderGcId = "bob" };
-            NetworkManager.instance().ProcessMessage(new[] { (byte)message.type }.Concat(Encoding.UTF8.GetBytes(message.toJson())).ToArray());
+            NetworkManager.instance().ProcessMessage(raw(message));
         };
         ask(carmen);
         decide(alice); // Alice's keep arrives before the game asks her

@@ -42,7 +42,10 @@ public static class Program
             case "double": Tap(argument, 2); break;
             case "key": Key(argument); break;
             case "type": Type(argument); break;
-            case "wait": Run(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture)); break;
+            case "wait":
+                if (float.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds)) Run(seconds);
+                else Console.WriteLine("wait takes a number of seconds: wait SECONDS");
+                break;
             case "show": ScreenView.Show(); break;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("commands: tap NAME, double NAME, key KEY, type TEXT, wait SECONDS, show, quit"); break;

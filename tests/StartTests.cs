@@ -48,4 +48,25 @@ public class StartTests
         Assert.Equal(Tr.Language.GERMAN, Tr.getLanguage());
         Tr.setLanguage(Tr.Language.ENGLISH);
     }
+
+    [Fact]
+    public void theHostAnswersAWaitWithoutANumberAndReadsOn()
+    {
+        startEngine(null);
+        TextReader input = Console.In;
+        TextWriter output = Console.Out;
+        var printed = new StringWriter();
+        Console.SetIn(new StringReader("wait\nwait soon\nshow\nquit\n"));
+        Console.SetOut(printed);
+        try
+        {
+            Assert.Equal(0, Program.Main());
+        }
+        finally
+        {
+            Console.SetIn(input);
+            Console.SetOut(output);
+        }
+        Assert.Contains("--- screen (MainMenu) ---", printed.ToString());
+    }
 }

@@ -174,6 +174,15 @@ public static class ScreenView
     public static void Show()
     {
         Console.WriteLine("--- screen (" + Application.loadedLevelName + ") ---");
+        foreach (var (go, path, number, parts) in Numbered())
+        {
+            Console.WriteLine((Reachable(go) ? "* " : "  ") + path + (number > 1 ? "#" + number : "") + ": " + string.Join(" ", parts));
+        }
+    }
+
+    /// The objects `show` prints, each with its path, its number among those of that path, and what it shows.
+    static IEnumerable<(GameObject go, string path, int number, List<string> parts)> Numbered()
+    {
         var shown = new HashSet<GameObject>();
         var seen = new Dictionary<string, int>();
         foreach (var go in InHierarchyOrder().ToList())
@@ -196,7 +205,7 @@ public static class ScreenView
             {
                 string path = PathOf(go);
                 seen[path] = seen.TryGetValue(path, out int count) ? count + 1 : 1;
-                Console.WriteLine((Reachable(go) ? "* " : "  ") + path + (seen[path] > 1 ? "#" + seen[path] : "") + ": " + string.Join(" ", parts));
+                yield return (go, path, seen[path], parts);
             }
         }
     }
@@ -222,7 +231,7 @@ public static class ScreenView
         var named = live.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)).ToList();
         if (nth > 0)
         {
-            return named.Skip(nth - 1).Take(1);
+            return Numbered().Where(e => e.number == nth && (e.path == name || e.path.EndsWith("/" + name))).Select(e => e.go).Take(1);
         }
         return named.Count > 0 ? named : live.Where(o => IsButton(o) && Texts(o).Contains(name));
     }

@@ -66,6 +66,24 @@ public class InputTests
     }
 
     [Fact]
+    public void aNumberedNameTapsTheObjectThatShowPrintsWithThatNumber()
+    {
+        setUp();
+        var heard = new List<string>();
+        Messenger.AddListener("first", () => heard.Add("first"));
+        Messenger.AddListener("second", () => heard.Add("second"));
+        var row = new GameObject("row");
+        new GameObject("b").transform.parent = row.transform;
+        button("b", -150, "first").transform.parent = row.transform;
+        button("b", 150, "second").transform.parent = row.transform;
+        StartTests.run(0.1f);
+
+        GameScreenTests.tap("row/b#2");
+        Assert.Equal(new[] { "second" }, heard);
+        Messenger.Cleanup();
+    }
+
+    [Fact]
     public void aSecondTapSoonAfterIsADoubleTapAndALoneTapASingleOne()
     {
         setUp();

@@ -140,4 +140,18 @@ public class GameScreenTests
         Assert.False(details.gameObject.activeSelf);
         Assert.False(GameManager.isPaused());
     }
+
+    [Fact]
+    public void cardsNewToTheBandStartAtTheirPlacesInTheList()
+    {
+        StartTests.startEngine(scene => { });
+        var model = new GameObject("model").AddComponent<Flow>();
+        model.gapSize = 70;
+        var objects = new List<GameObject> { model.gameObject, new GameObject("a"), new GameObject("b") };
+
+        Flow.syncWithList(objects);
+        Engine.Step(1f / 30);
+
+        Assert.Equal(new[] { 0f, 70f, 140f }, objects.Select(o => o.transform.position.x));
+    }
 }

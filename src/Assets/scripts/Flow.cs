@@ -74,6 +74,7 @@ public class Flow : MonoBehaviour
             if (obj.GetComponent<Flow>() == null)
             {
                 var flow = obj.AddComponent<Flow>();
+                flow.index = objects.IndexOf(obj);
                 if (model != null)
                 {
                     flow.basePosition = model.basePosition;

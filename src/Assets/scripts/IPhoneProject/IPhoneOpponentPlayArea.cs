@@ -48,7 +48,10 @@ public class IPhoneOpponentPlayArea : MonoBehaviour
 		}
 		
 		Messenger.AddListener<Player, GameObject>("uiShowOpponentPlayArea", delegate(Player player, GameObject playerDisplay) {
-			this.activatingPlayerDisplay = playerDisplay;
+			if (!isOpen)
+			{
+				this.activatingPlayerDisplay = playerDisplay;
+			}
 			if (this.player == player && isOpen)
 			{
 				close();

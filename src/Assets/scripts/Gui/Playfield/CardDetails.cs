@@ -78,7 +78,8 @@ public class CardDetails : AbstractCard
                 break;
         }
 
-		Log.instance().write("SELCARDD", SelectionManager.instance.getCardSelectionState(card).ToString());
+		if(SelectionManager.instance != null)
+			Log.instance().write("SELCARDD", SelectionManager.instance.getCardSelectionState(card).ToString());
     }
 
     void Update()

@@ -123,6 +123,7 @@ public static class TextMeshExtensions
 
                 if( shortenedIndex == 0 )
                 {
+                    textMesh.text = "...";
                     break;
                 }
             }

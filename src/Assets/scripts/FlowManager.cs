@@ -305,7 +305,7 @@ public class FlowManager : MonoBehaviour {
                 float distance = (touch.position - touchStartPosition).magnitude;
                 float inputTime = Time.time - touchStartTime;
                 float normalizedVelocity = (distance / Screen.width) / inputTime;
-                float finalSpeed = Mathf.Sign(normalizedFingerDelta) * System.Math.Abs(normalizedVelocity); 
+                float finalSpeed = Mathf.Sign(touch.position.x - touchStartPosition.x) * System.Math.Abs(normalizedVelocity); 
 
                 Flow.moveAll(finalSpeed, false);
                     

@@ -67,4 +67,35 @@ public class SettingsTests
         StartTests.run(0.1f);
         Assert.Equal(1f / 3, music.volume, 3);
     }
+
+    [Fact]
+    public void musicSwitchedBeforeItsEndAnnouncesOnlyTheEndOfTheMusicPlayingNow()
+    {
+        StartTests.startEngine(scene => { });
+        Scenes.RegisterPrefabs();
+        var audio = new GameObject("AudioController").AddComponent<AudioController>();
+        audio.m_AudioObject = Resources.Load("host/AudioObject");
+        foreach (var name in new[] { "first", "second" })
+        {
+            var item = new AudioItem();
+            item.m_AudioName = name;
+            item.m_AudioClip = AudioClip.Create(name, 60 * 8000, 1, 8000, false);
+            audio.m_MusicAudioItemList.Add(item);
+        }
+        int announced = 0;
+        Callback heard = () => announced++;
+        Messenger.AddListener("musicNearlyFinished", heard);
+        StartTests.run(0.1f);
+
+        Messenger.Broadcast("switch music", "first");
+        StartTests.run(20f);
+        Messenger.Broadcast("switch music", "second");
+        StartTests.run(50f);
+        int beforeTheSecondEnds = announced;
+        StartTests.run(15f);
+        Messenger.RemoveListener("musicNearlyFinished", heard);
+
+        Assert.Equal(0, beforeTheSecondEnds);
+        Assert.Equal(1, announced);
+    }
 }

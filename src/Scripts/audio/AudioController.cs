@@ -32,6 +32,7 @@ public class AudioController : MonoBehaviour {
 
 	private float m_MusicVolumeFadeMultiplier = 1;
 	private float m_MusicVolumeDuckMultiplier = 1;
+	private Coroutine m_musicEndEventCoroutine;
 
 	private static AudioController m_instance;
 	public static AudioController Instance { get { return m_instance; } }
@@ -162,7 +163,10 @@ public class AudioController : MonoBehaviour {
 	
 	private void SwitchMusic(string audioClipName) {
 		// fire an event just before the music ends
-		this.StartCoroutine (coFireEventShortlyBeforeMusicEnd (audioClipName, 1));
+		if (m_musicEndEventCoroutine != null) {
+			this.StopCoroutine (m_musicEndEventCoroutine);
+		}
+		m_musicEndEventCoroutine = this.StartCoroutine (coFireEventShortlyBeforeMusicEnd (audioClipName, 1));
 
 		if (m_musicAudioPrefab != null) {
 			StartCoroutine(SwitchMusicCoroutine(audioClipName));

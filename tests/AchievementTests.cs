@@ -100,4 +100,27 @@ public class AchievementTests
         Assert.Equal(100f, achievements()["ACHIEVEMENT_ID_CREDITS"]);
         Assert.Contains("credits", GameObject.Find("AchievementPopup").GetComponent<AchievementPopup>().text.text);
     }
+
+    [Fact]
+    public void theAchievementsAskedForWhileTheGameServiceIsNotSetUpShowThatTheyNeedIt()
+    {
+        StartTests.startEngine(Scenes.Build);
+        Scenes.RegisterPrefabs();
+        Application.LoadLevel("bootstrap");
+        StartTests.run(0.5f);
+        var status = typeof(GSP).GetProperty("Status");
+        object service = status.GetValue(null);
+        status.SetValue(null, null);
+        try
+        {
+            Messenger.Broadcast("uiStartAchievements");
+        }
+        finally
+        {
+            status.SetValue(null, service);
+        }
+        StartTests.run(0.5f);
+
+        Assert.Equal(Tr._("popup_only_possible_with_gamecenter"), SystemPopup.instance.text.text);
+    }
 }

@@ -61,7 +61,9 @@ public class AchievementManager : MonoBehaviour
 		if(GSP.IsStatusAvailable) {
 			GSP.Status.ShowAchievements();
 		} else {
-			GSP.Status.Reconnect();
+			if(GSP.Status != null) {
+				GSP.Status.Reconnect();
+			}
 			PopupManager.showInformation("popup_only_possible_with_gamecenter");
 		}
 	}

@@ -148,6 +148,7 @@ public class AndroidObbDownloader : MonoBehaviour
                 if (Application.loadedLevel == obbLevel)
                 {
                     log(string.Format("could not load level... current level idx: {0} prev level idx: {1} -- re-downloading obb!", Application.loadedLevel, obbLevel));
+                    downloadStarted = false;
                     this.RetrieveObb(true);
                 }
             }

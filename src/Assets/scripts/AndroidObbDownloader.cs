@@ -35,7 +35,7 @@ public class AndroidObbDownloader : MonoBehaviour
 
     void RetrieveObb(bool forceDownload)
     {
-        this.StopCoroutine(this.loadLevel());
+        this.StopCoroutine("loadLevel");
 
         if (!GooglePlayDownloader.RunningOnAndroid())
         {
@@ -61,7 +61,7 @@ public class AndroidObbDownloader : MonoBehaviour
                 {
                     log("Main Sub = " + mainPath.Substring(expPath.Length));
 
-                    this.StartCoroutine(this.loadLevel());
+                    this.StartCoroutine("loadLevel");
                 }
             }
 
@@ -69,7 +69,7 @@ public class AndroidObbDownloader : MonoBehaviour
             {
                 log("fetch obb");
                 GooglePlayDownloader.FetchOBB();
-                this.StartCoroutine(this.loadLevel());
+                this.StartCoroutine("loadLevel");
             }
         }
     }

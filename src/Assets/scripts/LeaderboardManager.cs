@@ -91,6 +91,9 @@ public class LeaderboardManager : MonoBehaviour
 			GSP.Status.ReportScoresFailedEvt -= _callbackFailed;
 			GSP.Status.ReportScoresFinishedEvt -= _callbackOk;
 		}
+		else {
+			_callbackFailed("game center not available");
+		}
 		yield return null;	
 	}
 	

@@ -10,7 +10,7 @@ public static class ListExtension
 			return false;
 		}
 		
-		if(a.Intersect(b).Count() != a.Count)
+		if(a.Intersect(b).Count() != a.Union(b).Count())
 		{
 			return false;
 		}
@@ -20,7 +20,7 @@ public static class ListExtension
 	
 	public static bool contains<T>(this List<T> a, List<T> b)
 	{
-		return a.Intersect(b).Count() == b.Count;
+		return a.Intersect(b).Count() == b.Distinct().Count();
 	}
 	
 	// returns a list's last element, dangerous. make sure the list is not empty before calling.

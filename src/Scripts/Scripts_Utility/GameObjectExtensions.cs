@@ -24,11 +24,12 @@ public static class GameObjectExtensions
 
     public static GameObject loadAndInstanciateChild(this GameObject root, string name, string resourceName)
     {
-        GameObject o = (GameObject)GameObject.Instantiate(Resources.Load(resourceName));
-        if (o == null)
+        UnityEngine.Object resource = Resources.Load(resourceName);
+        if (resource == null)
         {
             throw new System.Exception("could not load: " + resourceName);
         }
+        GameObject o = (GameObject)GameObject.Instantiate(resource);
         o.transform.position = root.transform.position;
         o.transform.rotation = root.transform.rotation;
         o.transform.parent = root.transform;

@@ -140,4 +140,18 @@ public class GameScreenTests
         Assert.False(details.gameObject.activeSelf);
         Assert.False(GameManager.isPaused());
     }
+
+    [Fact]
+    public void aPopupThatAPopupsButtonOpensStaysOnTheScreen()
+    {
+        loadGameScreen(config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL));
+        PopupManager.showWithTwoButtons("", "first", "yes", () => PopupManager.showAlertWithTitleMessageAndButton("", "second", "ok", null), "no", null);
+        StartTests.run(0.5f);
+
+        tap("SystemPopup/buttonOne");
+        StartTests.run(0.5f);
+
+        Assert.True(SystemPopup.instance.gameObject.activeSelf);
+        Assert.Equal("second", SystemPopup.instance.text.text);
+    }
 }

@@ -217,6 +217,10 @@ public class SystemPopup : MonoBehaviour
         this.handleActiveState(buttonTwo, false);
         this.handleActiveState(buttonCenter, false);
 
+        if (hit.gameObject == this.buttonOne || hit.gameObject == this.buttonTwo || hit.gameObject == this.buttonCenter)
+        {
+            this.gameObject.SetActiveRecursively(false);
+        }
         if (hit.gameObject == this.buttonOne && this.callbackOne != null)
         {
             sfxClick();
@@ -231,10 +235,6 @@ public class SystemPopup : MonoBehaviour
         {
             sfxClick();
             this.callbackCenter();
-        }
-        if (hit.gameObject == this.buttonOne || hit.gameObject == this.buttonTwo || hit.gameObject == this.buttonCenter)
-        {
-            this.gameObject.SetActiveRecursively(false);
         }
 
         Log.instance().write("TOUCH END " + hit, gameObject);

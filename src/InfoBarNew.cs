@@ -225,7 +225,7 @@ public class InfoBarNew : MonoBehaviour
 		{
 			showBar(showMinimizeButton);
 
-			Vector3 normalPosition = childObject.transform.position;
+			Vector3 normalPosition = gameObject.transform.position;
 
 			//hide the whole node by moving it away:
 			gameObject.transform.position = new Vector3(0, 5000, 0);

@@ -154,4 +154,24 @@ public class GameScreenTests
         Assert.True(SystemPopup.instance.gameObject.activeSelf);
         Assert.Equal("second", SystemPopup.instance.text.text);
     }
+
+    [Fact]
+    public void theInfoBarOpensAtItsOwnPlaceWhenTheRoleChoiceStandsAwayFromItsMiddle()
+    {
+        var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL);
+        setup.startingPlayer = 0;
+        loadGameScreen(setup);
+        var bar = (InfoBarNew)Object.FindObjectOfType(typeof(InfoBarNew));
+        bar.phasenAuswahl.transform.localPosition = new Vector3(0, 60, 0);
+        bool rolesOffered = false;
+        Messenger.AddListener("guiChoosePhaseOpen", () => rolesOffered = true);
+        for (int frame = 0; frame < 30 * 60 && !rolesOffered; frame++)
+        {
+            Engine.Step(1f / 30);
+        }
+        StartTests.run(0.5f);
+
+        Assert.True(rolesOffered);
+        Assert.Equal(bar.lowerPosition, bar.transform.position);
+    }
 }

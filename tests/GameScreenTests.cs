@@ -174,4 +174,23 @@ public class GameScreenTests
         Assert.True(rolesOffered);
         Assert.Equal(bar.lowerPosition, bar.transform.position);
     }
+
+    [Fact]
+    public void aCardWithoutAnActiveTextMarksThatItInfluencesTheSituation()
+    {
+        StartTests.startEngine(scene => { });
+        var go = new GameObject("card");
+        go.transform.position = new Vector3(100, 50, 0);
+        var prefCard = go.AddComponent<PrefCard>();
+        prefCard.cardSprite = go.AddComponent<BatchedSprite>();
+        prefCard.prefabInfluenceMarker = new GameObject("InfluenceMarker");
+        prefCard.card = new CardFactory().create(CardDefinition.Type.Schmiede);
+        prefCard.card.isInfluencingCurrentSituation = true;
+        prefCard.isVisible = true;
+
+        prefCard.refresh();
+
+        Assert.Equal(1, go.transform.childCount);
+        Assert.Equal(new Vector3(100, 50, -10), go.transform.GetChild(0).position);
+    }
 }

@@ -218,7 +218,7 @@ public class PrefCard : AbstractCard
 		{
 			objectInfluenceMarker = (GameObject) Instantiate ( prefabInfluenceMarker );
 			objectInfluenceMarker.transform.parent = gameObject.transform;
-			objectInfluenceMarker.transform.position = this.activeText.transform.position + new Vector3 ( 0, 0, -10 );
+			objectInfluenceMarker.transform.position = ( this.activeText != null ? this.activeText.transform : transform ).position + new Vector3 ( 0, 0, -10 );
 			
 			if ( objectInfluenceMarker.GetComponent<ParticleSystem>() != null )
 			{

@@ -89,4 +89,17 @@ public class TutorialTests
         Assert.Equal(Tr._("tutorial_player"), human.name);
         Assert.All(GameLoop.instance.getGame().players.Skip(1), p => Assert.Equal(AIPlayerFactory.Strength.TUTORIAL, p.aiStrength));
     }
+
+    [Fact]
+    public void theTutorialsGameOutputGoesOnWhenNoTutorialIsShown()
+    {
+        TutorialMananger.instance = null;
+        int finished = 0;
+        var output = new TutorialGameOutput();
+
+        output.newRound(() => finished++, true);
+        output.startPhase(Effect.Phase.Baumeister, () => finished++, true);
+
+        Assert.Equal(2, finished);
+    }
 }

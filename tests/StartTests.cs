@@ -48,4 +48,23 @@ public class StartTests
         Assert.Equal(Tr.Language.GERMAN, Tr.getLanguage());
         Tr.setLanguage(Tr.Language.ENGLISH);
     }
+
+    [Fact]
+    public void theRulesScrollTheirCameraToTheChosenSection()
+    {
+        startEngine(Scenes.Build);
+        Scenes.RegisterPrefabs();
+        Application.LoadLevel("bootstrap");
+        run(0.5f);
+        Messenger.Broadcast("uiStartRules");
+        run(1.5f);
+        var text = (VisualTextItem)UnityEngine.Object.FindObjectOfType(typeof(VisualTextItem));
+        var camera = GameObject.FindGameObjectWithTag("ScrollingCam").transform;
+        float start = camera.position.y;
+
+        text.scrollToAnchor = true;
+        run(0.5f);
+
+        Assert.NotEqual(start, camera.position.y);
+    }
 }

@@ -63,6 +63,7 @@ public class VisualTextItem : MonoBehaviour
     void Awake ()
     {
         m_currentFormatedTextItems = m_xmlTextDataLoader.GetTextItems("FormatedXML/" + m_xmlFile);
+        cam = GameObject.FindGameObjectWithTag("ScrollingCam").GetComponent<Camera>();
 
         LinkPointsDict.Clear();
         GenerateFormatedText();

@@ -67,4 +67,15 @@ public class StartTests
 
         Assert.NotEqual(start, camera.position.y);
     }
+
+    [Fact]
+    public void theCardAtlasIsMadeWithAShader()
+    {
+        var render = CardTextureGenerator.instance.renderCards(progress => { }, () => { });
+        while (render.MoveNext())
+        {
+        }
+
+        Assert.NotNull(CardTextureGenerator.instance.getTexture(sanjuan.CardDefinition.Type.Armenhaus).material.shader);
+    }
 }

@@ -26,7 +26,7 @@ public class CardTextureGenerator
         var types = (CardDefinition.Type[])Enum.GetValues(typeof(CardDefinition.Type));
         int columns = (int)Mathf.Ceil(Mathf.Sqrt(types.Length));
         int rows = (types.Length + columns - 1) / columns;
-        var material = new Material();
+        var material = new Material(Shader.Find("Unlit/Transparent"));
         material.mainTexture = new Texture2D(columns * CARD_WIDTH, rows * CARD_HEIGHT);
         entries.Clear();
         for (int i = 0; i < types.Length; i++)

@@ -283,7 +283,7 @@ public class TutorialMananger : MonoBehaviour
 			}
 		} while (! currentStep.continueCondition.proceedInTutorial());
 
-		currentStep.enter();
+		currentStep.leave();
 		currentStep = null;
 
 		Log.instance().write("TUTORIAL", "finished");
@@ -325,6 +325,7 @@ public class TutorialMananger : MonoBehaviour
 		foreach (var obj in blocks) {
 			Destroy(obj);
 		}
+		blocks.Clear();
 	}
 	
 	void block(params string[] gameObjectNames)

@@ -222,7 +222,7 @@ public class EndScreenManager : MonoBehaviour
                 GameObject ribbon = Instantiate( m_ribbons[rank] ) as GameObject;
                 ribbon.transform.parent			   = m_ribbons[rank].transform.parent;
                 ribbon.transform.localPosition     = getRibbonPosition( playerId );
-                ribbon.transform.localScale        = m_ribbons[playerId].transform.localScale;
+                ribbon.transform.localScale        = m_ribbons[rank].transform.localScale;
                 ribbon.GetComponent<UISprite>().MarkAsChanged();
                 Messenger.Broadcast<int>( "sfxEndscreenShowRibbon", rank );
 

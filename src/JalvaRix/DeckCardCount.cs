@@ -10,8 +10,8 @@ public class DeckCardCount : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-        refresh();
         text = gameObject.GetComponent<TextMesh>();
+        refresh();
         
         Messenger.AddListener<int>("patchDeckCount", delegate(int delta) {
             if (type == Type.DECK)

@@ -48,6 +48,14 @@ public class TutorialMarker : MonoBehaviour
         refresh();
     }
 
+    void OnDestroy()
+    {
+        if (markerSprite != null)
+        {
+            Destroy(markerSprite.gameObject);
+        }
+    }
+
     void refresh()
     {
         if (markerSprite != null)

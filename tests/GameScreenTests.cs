@@ -154,4 +154,57 @@ public class GameScreenTests
 
         Assert.Equal(new[] { 0f, 70f, 140f }, objects.Select(o => o.transform.position.x));
     }
+
+    [Fact]
+    public void aPopupThatAPopupsButtonOpensStaysOnTheScreen()
+    {
+        loadGameScreen(config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL));
+        PopupManager.showWithTwoButtons("", "first", "yes", () => PopupManager.showAlertWithTitleMessageAndButton("", "second", "ok", null), "no", null);
+        StartTests.run(0.5f);
+
+        tap("SystemPopup/buttonOne");
+        StartTests.run(0.5f);
+
+        Assert.True(SystemPopup.instance.gameObject.activeSelf);
+        Assert.Equal("second", SystemPopup.instance.text.text);
+    }
+
+    [Fact]
+    public void theInfoBarOpensAtItsOwnPlaceWhenTheRoleChoiceStandsAwayFromItsMiddle()
+    {
+        var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL);
+        setup.startingPlayer = 0;
+        loadGameScreen(setup);
+        var bar = (InfoBarNew)Object.FindObjectOfType(typeof(InfoBarNew));
+        bar.phasenAuswahl.transform.localPosition = new Vector3(0, 60, 0);
+        bool rolesOffered = false;
+        Messenger.AddListener("guiChoosePhaseOpen", () => rolesOffered = true);
+        for (int frame = 0; frame < 30 * 60 && !rolesOffered; frame++)
+        {
+            Engine.Step(1f / 30);
+        }
+        StartTests.run(0.5f);
+
+        Assert.True(rolesOffered);
+        Assert.Equal(bar.lowerPosition, bar.transform.position);
+    }
+
+    [Fact]
+    public void aCardWithoutAnActiveTextMarksThatItInfluencesTheSituation()
+    {
+        StartTests.startEngine(scene => { });
+        var go = new GameObject("card");
+        go.transform.position = new Vector3(100, 50, 0);
+        var prefCard = go.AddComponent<PrefCard>();
+        prefCard.cardSprite = go.AddComponent<BatchedSprite>();
+        prefCard.prefabInfluenceMarker = new GameObject("InfluenceMarker");
+        prefCard.card = new CardFactory().create(CardDefinition.Type.Schmiede);
+        prefCard.card.isInfluencingCurrentSituation = true;
+        prefCard.isVisible = true;
+
+        prefCard.refresh();
+
+        Assert.Equal(1, go.transform.childCount);
+        Assert.Equal(new Vector3(100, 50, -10), go.transform.GetChild(0).position);
+    }
 }

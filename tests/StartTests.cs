@@ -69,4 +69,34 @@ public class StartTests
         }
         Assert.Contains("--- screen (MainMenu) ---", printed.ToString());
     }
+
+    [Fact]
+    public void theRulesScrollTheirCameraToTheChosenSection()
+    {
+        startEngine(Scenes.Build);
+        Scenes.RegisterPrefabs();
+        Application.LoadLevel("bootstrap");
+        run(0.5f);
+        Messenger.Broadcast("uiStartRules");
+        run(1.5f);
+        var text = (VisualTextItem)UnityEngine.Object.FindObjectOfType(typeof(VisualTextItem));
+        var camera = GameObject.FindGameObjectWithTag("ScrollingCam").transform;
+        float start = camera.position.y;
+
+        text.scrollToAnchor = true;
+        run(0.5f);
+
+        Assert.NotEqual(start, camera.position.y);
+    }
+
+    [Fact]
+    public void theCardAtlasIsMadeWithAShader()
+    {
+        var render = CardTextureGenerator.instance.renderCards(progress => { }, () => { });
+        while (render.MoveNext())
+        {
+        }
+
+        Assert.NotNull(CardTextureGenerator.instance.getTexture(sanjuan.CardDefinition.Type.Armenhaus).material.shader);
+    }
 }

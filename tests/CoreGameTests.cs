@@ -119,6 +119,28 @@ public class CoreGameTests
         }
     }
 
+    /// a game of one move: "win" ends it won, "play" leaves a game whose one move ends it lost
+    class OneMove : MonteCarloSearchableGame<string>
+    {
+        string played = "";
+
+        public MonteCarloSearchableGame<string> copy() { return new OneMove { played = played }; }
+        public IEnumerable<string> listPossibleActions() { return isFinished() ? new string[0] : played == "" ? new[] { "play", "win" } : new[] { "on" }; }
+        public void applyAction(string action) { played += action; }
+        public bool isFinished() { return played == "win" || played == "playon"; }
+        public float endValue() { return played == "win" ? 1 : -1; }
+        public float simluateToTheEnd() { return -1; }
+    }
+
+    [Fact]
+    public void theMonteCarloSearchCountsEveryVisitOfAFinishedGameAndTakesTheWinningMove()
+    {
+        Log.instance().isNormalLogLevelEnabled = false;
+        var search = new MonteCarloSearchTree<string, OneMove>.MonteCarloSearch(new OneMove());
+
+        Assert.Equal("win", search.searchNextBestAction(run => run < 100));
+    }
+
     static readonly Effect.Phase[] preference =
         { Effect.Phase.Baumeister, Effect.Phase.Ratsherr, Effect.Phase.Aufseher, Effect.Phase.Haendler, Effect.Phase.Goldsucher };
 

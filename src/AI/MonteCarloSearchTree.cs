@@ -145,7 +145,11 @@ public class MonteCarloSearchTree<A, G> where G : MonteCarloSearchableGame<A> wh
 				}
 				Profile.end();
 			}catch(NothingToSelectFromException) {
-				// end of branch
+				// end of branch: the game is finished here, its end counts for the path
+				double value = rollOut(cur);
+				foreach (var node in visited) {
+					node.updateStats(value);
+				}
 			}
 		}
 

@@ -141,6 +141,26 @@ public class CoreGameTests
         Assert.Equal("win", search.searchNextBestAction(run => run < 100));
     }
 
+    [Fact]
+    public void gameDataWithNoCardsBelowTheChapelTakesBackTheCardsThatLayBelowItHere()
+    {
+        var game = newGame(4, AIPlayerFactory.Strength.EASY, AIPlayerFactory.Strength.EASY);
+        var player = game.players[0];
+        var chapel = game.deck.searchAndRemoveCardFromDeck(CardDefinition.Type.Kapelle);
+        player.playArea.cards.Add(chapel);
+        var sent = RawGameData.createFromGame(game);
+        string hash = game.calculateHash();
+        var deposited = player.hand.cards[0];
+        chapel.putCardBelow(deposited);
+        player.hand.cards.Remove(deposited);
+
+        game.setContent(sent);
+
+        Assert.Equal(0, chapel.cardCountBelow);
+        Assert.Contains(deposited, player.hand.cards);
+        Assert.Equal(hash, game.calculateHash());
+    }
+
     static readonly Effect.Phase[] preference =
         { Effect.Phase.Baumeister, Effect.Phase.Ratsherr, Effect.Phase.Aufseher, Effect.Phase.Haendler, Effect.Phase.Goldsucher };
 

@@ -459,7 +459,7 @@ namespace sanjuan
 					card.cardOnTop = null;
 				}
                 
-				if (cardData.cardsBelow.Count > 0) {
+				if (cardData.cardsBelow.Count > 0 || card.cardsBelow != null) {
 					if (card.cardsBelow == null) {
 						card.cardsBelow = new List <Card> ();
 					}

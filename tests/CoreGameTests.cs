@@ -161,6 +161,26 @@ public class CoreGameTests
         Assert.Equal(hash, game.calculateHash());
     }
 
+    enum Lamp { Off, On, Dim }
+    enum Press { Button }
+
+    [Fact]
+    public void aStateChangeHeldByAnEnterActionGoesOnWithTheWaitingTriggersWhenContinued()
+    {
+        var machine = new FiniteStateMachine<Lamp, Press>();
+        machine.addTransition(Lamp.Off, Press.Button, FiniteStateMachine<Lamp, Press>.ALWAYS, () => { }, Lamp.On);
+        machine.addTransition(Lamp.On, Press.Button, FiniteStateMachine<Lamp, Press>.ALWAYS, () => { }, Lamp.Dim);
+        machine.addStateEnterAction(Lamp.On, () => machine.interruptStateChange());
+        machine.start(Lamp.Off);
+        machine.notifyTrigger(Press.Button);
+        machine.notifyTrigger(Press.Button);
+        Assert.Equal(Lamp.On, machine.state);
+
+        machine.continueStateChange();
+
+        Assert.Equal(Lamp.Dim, machine.state);
+    }
+
     static readonly Effect.Phase[] preference =
         { Effect.Phase.Baumeister, Effect.Phase.Ratsherr, Effect.Phase.Aufseher, Effect.Phase.Haendler, Effect.Phase.Goldsucher };
 

@@ -157,7 +157,11 @@ namespace sanjuan
 			busy = true;
 			try
 			{
-				completeTransition(transition);
+				// held by an enter or leave action, the change is already done: only the waiting triggers go on
+				if (transition != null)
+				{
+					completeTransition(transition);
+				}
 			}
 			finally
 			{

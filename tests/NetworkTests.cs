@@ -242,6 +242,24 @@ public class NetworkTests
     }
 
     [Fact]
+    public void aRouterResetForTheNextGameNoLongerTakesTheNetworksMessages()
+    {
+        StartTests.startEngine(null);
+        Log.instance().isNormalLogLevelEnabled = false;
+        var router = MultiplayerGameRouter.instance();
+        StartTests.run(0.2f);
+        var peer = new FSMPeer();
+        typeof(MultiplayerGameRouter).GetField("fsm", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(router, peer);
+
+        MultiplayerGameRouter.reset();
+        StartTests.run(0.2f);
+        NetworkManager.instance().ProcessMessage(raw(new NetworkMessageText("hello") { senderGcId = "bob" }));
+
+        var store = (NetworkMessageStorage)typeof(FSMPeer).GetField("messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(peer);
+        Assert.Equal(0, store.countMessages());
+    }
+
+    [Fact]
     public void aStoredDecisionGoesOnlyToTheRequestOfThePlayerWhoMadeItWhenTheGameAsksForIt()
     {
         StartTests.startEngine(null);

@@ -477,7 +477,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 		NetworkManager.instance().evPlayerDisconnected += playerDisconnected;
 		NetworkManager.instance().evInviteRequestWasReceived += inviteRequestWasReceived;
 		NetworkManager.instance().evPlayerAuthenticated += reconnectPlayers;
-		NetworkManager.instance().evNewMessageReceived += (NetworkMessage msg) => newMessageReceived(msg);
+		NetworkManager.instance().evNewMessageReceived += newMessageReceived;
 		StartCoroutine (coTicker ());
 	}
 	
@@ -505,6 +505,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 			NetworkManager.instance().evPlayerDisconnected -= playerDisconnected;
 			NetworkManager.instance().evInviteRequestWasReceived -= inviteRequestWasReceived;
 			NetworkManager.instance().evPlayerAuthenticated -= reconnectPlayers;
+			NetworkManager.instance().evNewMessageReceived -= newMessageReceived;
 		}
 		
 		if (_instance == this) {

@@ -8,7 +8,8 @@ using Xunit;
 public class GameScreenTests
 {
     /// Answers the human's questions as a player taps: the first role offered; the fewest cards allowed,
-    /// taken from those that may be chosen, then OK; yes to the library; continue where asked.
+    /// taken from those that may be chosen, then OK, and yes if asked whether to do so; yes to the library;
+    /// continue where asked.
     internal class Human
     {
         public int phaseRequests, cardRequests;
@@ -46,6 +47,10 @@ public class GameScreenTests
                     SelectionManager.instance.setCardSelectionState(card, SelectionManager.SelectionState.FocusedAndSelected);
                 }
                 Messenger.Broadcast("uiOkButtonClick");
+                if (SystemPopup.instance.gameObject.activeSelf)
+                {
+                    tap("SystemPopup/buttonTwo"); // yes to a move that does not use the whole role
+                }
             }
             Messenger.Broadcast("uiInfoBarYesButtonClick");
             Messenger.Broadcast("uiContinueButtonClick");
@@ -108,6 +113,30 @@ public class GameScreenTests
 
         var governor = GameLoop.instance.getGame().players.Single(p => p.gouverner);
         Assert.Equal(3, governor.id);
+    }
+
+    [Fact]
+    public void producingNothingWhileABuildingCouldProduceAsksFirstAndGoesOnWithYes()
+    {
+        var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL);
+        setup.startingPlayer = 0;
+        loadGameScreen(setup);
+        StartTests.run(10f);
+        Messenger.Broadcast("uiClickPhase", Effect.Phase.Aufseher);
+        StartTests.run(3f);
+        var request = GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest();
+        Assert.Equal((Player.ChoseCardType.Produce, 1), (request.type, request.fromCards.Count));
+
+        Messenger.Broadcast("uiOkButtonClick"); // the info bar's "Produce nothing"
+        StartTests.run(1f);
+        Assert.True(SystemPopup.instance.gameObject.activeSelf);
+        Assert.Equal(Tr._("stupid_turn_popup_message"), GameObject.Find("SystemPopup/text").GetComponent<TextMesh>().text);
+        Assert.Same(request, GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest());
+
+        tap("SystemPopup/buttonTwo");
+        StartTests.run(2f);
+        Assert.NotSame(request, GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest());
+        Assert.Null(request.fromCards[0].cardOnTop);
     }
 
     internal static void tap(string path)

@@ -498,8 +498,8 @@ public class GameLoop : MonoBehaviour {
 				this.currentRequestedInput.chooseCard_type == Player.ChoseCardType.Produce ||
 				this.currentRequestedInput.chooseCard_type == Player.ChoseCardType.Ship)
 			{
-				if(SelectionManager.instance.getCurrentSelection().Count < this.currentRequestedInput.chooseCard_minAmountToChoose ||
-					SelectionManager.instance.getCurrentSelection().Count > this.currentRequestedInput.chooseCard_maxAmountToChoose)
+				if(SelectionManager.instance.getCurrentSelection().Count < Math.Min(this.currentRequestedInput.chooseCard_maxAmountToChoose,
+					this.currentRequestedInput.chooseCard_fromCards.Count))
 				{
 					return true;	
 				}

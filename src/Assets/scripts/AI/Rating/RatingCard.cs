@@ -144,7 +144,7 @@ namespace sanjuan
                     var prodCards = player.playArea.cards.Where(c => c.isProductionCard()).Count();
                     var hasHandelsstation = player.hasInPlay(CardDefinition.Type.Handelsstation);
                     var desiredFactor = 0f;
-                    if (prodCards == 2)
+                    if (prodCards == 2 && !hasHandelsstation)
                     {
                         desiredFactor = 0.5f;
                     }
@@ -157,7 +157,7 @@ namespace sanjuan
                     var prodCards2 = player.playArea.cards.Where(c => c.isProductionCard()).Count();
                     var hasQ = player.hasInPlay(CardDefinition.Type.Aquaedukt);
                     var desiredFactor2 = 0f;
-                    if (prodCards2 == 2)
+                    if (prodCards2 == 2 && !hasQ)
                     {
                         desiredFactor2 = 0.5f;
                     }

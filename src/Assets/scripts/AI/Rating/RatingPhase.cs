@@ -215,7 +215,10 @@ namespace sanjuan
                     var haendler_gain = calcAproxProductionIncome(true, game, player, phase);
                     var averageHaendlerOtherPlayers = game.players.Where(p => p != player).Select(
                         p => calcAproxProductionIncome(false, game, p, phase)).Average();
-                    haendler_gain = capIncomeIfCardLimitIsReached(haendler_gain, playerHandLimit, game, player);
+                    if (capByHandLimit)
+                    {
+                        haendler_gain = capIncomeIfCardLimitIsReached(haendler_gain, playerHandLimit, game, player);
+                    }
                     return (haendler_gain - (ignoreEnemies ? 0 : averageHaendlerOtherPlayers)) / HAENDLER_FACTOR;
                 case Effect.Phase.Ratsherr:
                     var ratsherr_gain = 1f; // default bonus for this phase
@@ -227,7 +230,10 @@ namespace sanjuan
                     ratsherr_gain = ratsherr_gain + (hasBibli ? RATSHERR_AUSWAHL_BONUS_BIBLIOTHEK : 0f);
                     ratsherr_gain = ratsherr_gain + (hasArchiv ? RATSHERR_AUSWAHL_BONUS_ARCHIV : 0f);
 
-                    ratsherr_gain = capIncomeIfCardLimitIsReached(ratsherr_gain, playerHandLimit, game, player);
+                    if (capByHandLimit)
+                    {
+                        ratsherr_gain = capIncomeIfCardLimitIsReached(ratsherr_gain, playerHandLimit, game, player);
+                    }
 
                     var averageRatsherrOtherPlayers = game.players.Where(p => p != player).Select(
                         p =>
@@ -261,7 +267,10 @@ namespace sanjuan
                         goldsucher_gain = goldsucher_gain + (1 * GOLDSUCHER_GOLDGRUBE_WIN_CANCE);
                     }
 
-                    goldsucher_gain = capIncomeIfCardLimitIsReached(goldsucher_gain, playerHandLimit, game, player);
+                    if (capByHandLimit)
+                    {
+                        goldsucher_gain = capIncomeIfCardLimitIsReached(goldsucher_gain, playerHandLimit, game, player);
+                    }
 
                     var averageGoldsucherOtherPlayers = game.players.Where(p => p != player).Select(
                         p =>

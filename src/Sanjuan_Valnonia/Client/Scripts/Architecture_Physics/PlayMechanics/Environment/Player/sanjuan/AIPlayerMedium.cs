@@ -347,7 +347,7 @@ namespace sanjuan {
             // victory points                
             if (!card.isProductionCard() && 
                  player.playArea.hasAny(card.type)) {
-                modifier=0; // For card diversity
+                return 0; // For card diversity
             } 
             switch (card.type) {            
                 case CardDefinition.Type.Indigokueperei: {                
@@ -524,7 +524,7 @@ namespace sanjuan {
                 }break;
            }
            
-           float victoryPoints = card.victoryPoints / card.cost / 6.0f; // HACK: Maybe actually the max victory points would be better
+           float victoryPoints = (float)card.victoryPoints / card.cost / 6.0f; // HACK: Maybe actually the max victory points would be better
            modifier += victoryPoints;
            
            return modifier;

@@ -345,9 +345,12 @@ using sanjuan;
 
 		public void moveCards(Player player, IList<Card> cards, OutputCardPositions from, OutputCardPositions to, Action originalFinished, bool really)
 		{
+			Action finished = delegate {
+				handleFinish(originalFinished);
+			};
 			StartCoroutine(CoroutineHelper.Concat(this, new IEnumerator[]{
 				coMoveCards(player, cards, from, to),
-				CoroutineHelper.Call(originalFinished)
+				CoroutineHelper.Call(finished)
 			}));
 		}
 

@@ -87,7 +87,7 @@ public class GameStateAction : IEquatable<GameStateAction> {
 					var list = combination.Select(i => request.fromCards[i]).ToList();
 					yield return new GameStateAction(fromState, list, SpecialAction.NOTHING);
 				}
-				if (request.possibleSpecialActions.Length > 1 && request.possibleSpecialActions.toList().Contains(SpecialAction.CRANE)) {
+				if (choose == min && request.possibleSpecialActions.Length > 1 && request.possibleSpecialActions.toList().Contains(SpecialAction.CRANE)) {
 					yield return new GameStateAction(fromState, new List<Card>(), SpecialAction.CRANE);
 				}
 			}

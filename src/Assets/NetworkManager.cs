@@ -189,6 +189,7 @@ public class NetworkManager : MonoBehaviour
     void ResetNetGameProvider()
     {
         Log.instance().write("NETMGR", "ResetNetGameProvider - available: " + GSP.IsMultiplayerRTAvailable);
+        GPGManager.authenticationSucceededEvent -= InitGPGNetGameProvider;
 
         if (GSP.IsMultiplayerRTAvailable)
         {

@@ -28,7 +28,7 @@ public class TimerManager : MonoBehaviour {
 	{
 		if( _instance != null )
 		{
-			Destroy( _instance );
+			Destroy( _instance.gameObject );
 			_instance = null;
 		}
 	}

@@ -119,6 +119,68 @@ public class CoreGameTests
         }
     }
 
+    /// a game of one move: "win" ends it won, "play" leaves a game whose one move ends it lost
+    class OneMove : MonteCarloSearchableGame<string>
+    {
+        string played = "";
+
+        public MonteCarloSearchableGame<string> copy() { return new OneMove { played = played }; }
+        public IEnumerable<string> listPossibleActions() { return isFinished() ? new string[0] : played == "" ? new[] { "play", "win" } : new[] { "on" }; }
+        public void applyAction(string action) { played += action; }
+        public bool isFinished() { return played == "win" || played == "playon"; }
+        public float endValue() { return played == "win" ? 1 : -1; }
+        public float simluateToTheEnd() { return -1; }
+    }
+
+    [Fact]
+    public void theMonteCarloSearchCountsEveryVisitOfAFinishedGameAndTakesTheWinningMove()
+    {
+        Log.instance().isNormalLogLevelEnabled = false;
+        var search = new MonteCarloSearchTree<string, OneMove>.MonteCarloSearch(new OneMove());
+
+        Assert.Equal("win", search.searchNextBestAction(run => run < 100));
+    }
+
+    [Fact]
+    public void gameDataWithNoCardsBelowTheChapelTakesBackTheCardsThatLayBelowItHere()
+    {
+        var game = newGame(4, AIPlayerFactory.Strength.EASY, AIPlayerFactory.Strength.EASY);
+        var player = game.players[0];
+        var chapel = game.deck.searchAndRemoveCardFromDeck(CardDefinition.Type.Kapelle);
+        player.playArea.cards.Add(chapel);
+        var sent = RawGameData.createFromGame(game);
+        string hash = game.calculateHash();
+        var deposited = player.hand.cards[0];
+        chapel.putCardBelow(deposited);
+        player.hand.cards.Remove(deposited);
+
+        game.setContent(sent);
+
+        Assert.Equal(0, chapel.cardCountBelow);
+        Assert.Contains(deposited, player.hand.cards);
+        Assert.Equal(hash, game.calculateHash());
+    }
+
+    enum Lamp { Off, On, Dim }
+    enum Press { Button }
+
+    [Fact]
+    public void aStateChangeHeldByAnEnterActionGoesOnWithTheWaitingTriggersWhenContinued()
+    {
+        var machine = new FiniteStateMachine<Lamp, Press>();
+        machine.addTransition(Lamp.Off, Press.Button, FiniteStateMachine<Lamp, Press>.ALWAYS, () => { }, Lamp.On);
+        machine.addTransition(Lamp.On, Press.Button, FiniteStateMachine<Lamp, Press>.ALWAYS, () => { }, Lamp.Dim);
+        machine.addStateEnterAction(Lamp.On, () => machine.interruptStateChange());
+        machine.start(Lamp.Off);
+        machine.notifyTrigger(Press.Button);
+        machine.notifyTrigger(Press.Button);
+        Assert.Equal(Lamp.On, machine.state);
+
+        machine.continueStateChange();
+
+        Assert.Equal(Lamp.Dim, machine.state);
+    }
+
     static readonly Effect.Phase[] preference =
         { Effect.Phase.Baumeister, Effect.Phase.Ratsherr, Effect.Phase.Aufseher, Effect.Phase.Haendler, Effect.Phase.Goldsucher };
 

@@ -227,12 +227,12 @@ public static class ScreenView
         {
             name = name.Substring(0, hash);
         }
-        var live = InHierarchyOrder().Where(o => InFront(o)).ToList();
-        var named = live.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)).ToList();
         if (nth > 0)
         {
             return Numbered().Where(e => e.number == nth && (e.path == name || e.path.EndsWith("/" + name))).Select(e => e.go).Take(1);
         }
+        var live = InHierarchyOrder().Where(o => InFront(o)).ToList();
+        var named = live.Where(o => o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)).ToList();
         return named.Count > 0 ? named : live.Where(o => IsButton(o) && Texts(o).Contains(name));
     }
 

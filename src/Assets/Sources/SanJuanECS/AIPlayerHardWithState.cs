@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
-using Value;
 using ChoseCardType = sanjuan.Player.ChoseCardType;
 
 namespace sanjuan

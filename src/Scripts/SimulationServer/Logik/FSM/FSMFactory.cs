@@ -1,4 +1,3 @@
-using SampleProject;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 
-using Common.Networking;
 
 namespace sanjuan {
     public class AIPlayerMedium : AIPlayerStupid {

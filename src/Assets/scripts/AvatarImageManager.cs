@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using sanjuan;
-using GSPServ;
-using GSPServ.util;
 
 public class AvatarImageManager : MonoBehaviour {
 	private const string FACILITY = "AVATARIM";

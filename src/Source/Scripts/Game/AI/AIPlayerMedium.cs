@@ -42,7 +42,7 @@ namespace sanjuan {
 
             nonProductionBuildingCardWeight.Clear();
             foreach (CardDefinition.Type cardType in Enum.GetValues(typeof(CardDefinition.Type))) {
-                int weight = (int)raw[i];
+                int weight = raw[i];
                 if (weight > 0) {
                     nonProductionBuildingCardWeight[cardType] = weight;
                 }
@@ -63,17 +63,17 @@ namespace sanjuan {
             raw.Add(phaseWeightMap[Effect.Phase.Haendler]);
             raw.Add(phaseWeightMap[Effect.Phase.Ratsherr]);
             
-            raw.Add((int)desiredProductionBuildingCountPerType[CardDefinition.Type.Indigokueperei]);
-            raw.Add((int)desiredProductionBuildingCountPerType[CardDefinition.Type.Zuckermuehle]);
-            raw.Add((int)desiredProductionBuildingCountPerType[CardDefinition.Type.Kaffeeroesterei]);
-            raw.Add((int)desiredProductionBuildingCountPerType[CardDefinition.Type.Tabakspeicher]);
-            raw.Add((int)desiredProductionBuildingCountPerType[CardDefinition.Type.Silberschmelze]);
+            raw.Add(desiredProductionBuildingCountPerType[CardDefinition.Type.Indigokueperei]);
+            raw.Add(desiredProductionBuildingCountPerType[CardDefinition.Type.Zuckermuehle]);
+            raw.Add(desiredProductionBuildingCountPerType[CardDefinition.Type.Kaffeeroesterei]);
+            raw.Add(desiredProductionBuildingCountPerType[CardDefinition.Type.Tabakspeicher]);
+            raw.Add(desiredProductionBuildingCountPerType[CardDefinition.Type.Silberschmelze]);
             
             raw.Add(desiredProductionBuildingCount);
             
             foreach (CardDefinition.Type cardType in Enum.GetValues(typeof(CardDefinition.Type))) {
                 if (nonProductionBuildingCardWeight.ContainsKey(cardType)) {
-                raw.Add((int)nonProductionBuildingCardWeight[cardType]);
+                raw.Add(nonProductionBuildingCardWeight[cardType]);
                 } else {
                     raw.Add(0);
                 }
@@ -172,7 +172,7 @@ namespace sanjuan {
 
             return pickWeighted(tempCards, maxAmountToChoose, delegate(Card c) {
                     if (blackMarketProductionCardWeights.ContainsKey(c)) {
-                        return (float)blackMarketProductionCardWeights[c];
+                        return blackMarketProductionCardWeights[c];
                     }            
                     return (10-howUsefullIsCard(c, Player.ChoseCardType.Discard));  // HACK: Arbitrary
                 });

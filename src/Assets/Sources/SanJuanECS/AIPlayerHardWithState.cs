@@ -444,8 +444,7 @@ namespace sanjuan
 
 		protected int howUsefullIsPhase(Effect.Phase phase, bool baumeisterStillPossible)
 		{
-			var val = RatingPhase.rate(phase, 0, game, player, ignoreEnemies, !baumeisterStillPossible) *10;
-			return (int)val;
+			return (int)(RatingPhase.rate(phase, 0, game, player, ignoreEnemies, !baumeisterStillPossible) *10);
 		}
 
 		protected float howUsefullIsCard(Card card, ChoseCardType context)

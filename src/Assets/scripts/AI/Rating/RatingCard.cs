@@ -295,8 +295,7 @@ namespace sanjuan
         public static float estimatedGameDoneStatus(Game game)
         {
             var minCards = game.players.Select(p => 12 - p.playArea.cards.Count()).Min();
-            var status = ((11f - minCards) / 10f);
-            return status;
+            return (11f - minCards) / 10f;
         }
         public static float roundsToCome(Game game)
         {
@@ -304,8 +303,7 @@ namespace sanjuan
             var localApproxLength = approxLength - (game.players.Select(p => p.playArea.cards.Count()).Max() - 1);
             var boundedApproxLength = game.players.Select(p => 12 - p.playArea.cards.Count()).Min();
             var factor = estimatedGameDoneStatus(game);
-            var roundsToCome = lerp(localApproxLength, boundedApproxLength, factor);
-            return roundsToCome;
+            return lerp(localApproxLength, boundedApproxLength, factor);
         }
 
         public static float rate(CardDefinition cardDef, int numberOfNextPhase, Game game, Player player, int cardAge)

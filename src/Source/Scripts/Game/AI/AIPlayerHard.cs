@@ -157,8 +157,7 @@ public class AIPlayerHard : AIPlayerStupid {
 
 
     protected int howUsefullIsPhase(Effect.Phase phase) {
-        int result = (int)(RatingPhase.rate(phase,0,game,player,false,false) * 10);
-        return result;
+        return (int)(RatingPhase.rate(phase,0,game,player,false,false) * 10);
     }
 
     protected float howUsefullIsCard(Card card, Player.ChoseCardType context) {

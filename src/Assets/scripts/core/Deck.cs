@@ -72,8 +72,7 @@ namespace sanjuan
 			} 
 			else 
 			{
-				var card = cards.Dequeue ();
-				return card;
+				return cards.Dequeue ();
 			}
 		}
 

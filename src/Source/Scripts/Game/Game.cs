@@ -46,8 +46,7 @@ namespace sanjuan
 		}
 
 		public float getApproximatePrice(CardDefinition.Color color) {
-			var value = (float)priceTables.Select((PriceTable t) => t.getPrice(color)).Average();
-			return value;
+			return (float)priceTables.Select((PriceTable t) => t.getPrice(color)).Average();
 		}
 
 		public PriceTable getCurrentPriceTable ()

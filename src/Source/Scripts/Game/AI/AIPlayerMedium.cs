@@ -269,16 +269,16 @@ namespace sanjuan {
         
         protected int howUsefullIsPhase(Effect.Phase phase) {
             int handSize = player.hand.cards.Count;
-            int sellableCards = (from c in player.playArea.cards where c.isProductionCard() && c.cardOnTop == null select c).Count();
+            int emptyProductionCards = (from c in player.playArea.cards where c.isProductionCard() && c.cardOnTop == null select c).Count();
            
             int fulyProductiveCards = (from c in player.playArea.cards where c.isFullProductionCard() select c).Count();
               
             switch (phase) {
                 case Effect.Phase.Aufseher: {
-                    if (sellableCards < 1) { return 0; }
+                    if (emptyProductionCards < 1) { return 0; }
                     
                     var catchDraw = PhaseForecast.calculateCatchNextChooseCards(true, game, player, phase);                
-                    if (sellableCards >= catchDraw.maxAmountToChoose) {
+                    if (emptyProductionCards >= catchDraw.maxAmountToChoose) {
                         return 3;
                     }
                     return 2;
@@ -335,7 +335,7 @@ namespace sanjuan {
         protected float howUsefullIsCard(Card card, Player.ChoseCardType context) {
             float modifier = 0;
             int buildingCountInPlayArea = player.playArea.cards.Count; // HACK: Counting only the generic buildings might be better                        
-            int productionBuildingCountInHand = (from c in player.playArea.cards where c.isProductionCard() select c).Count();
+            int productionBuildingCountInPlayArea = (from c in player.playArea.cards where c.isProductionCard() select c).Count();
             
             
             bool isEarlyGame = (0 <= buildingCountInPlayArea && buildingCountInPlayArea < 5); 
@@ -425,7 +425,7 @@ namespace sanjuan {
                     }
                 }break;
                 case CardDefinition.Type.Handelsstation: {
-                    if (isMidGameLate || productionBuildingCountInHand<2) {
+                    if (isMidGameLate || productionBuildingCountInPlayArea<2) {
                         modifier = 0;
                     } else if (player.playArea.hasAny(CardDefinition.Type.Marktstand, CardDefinition.Type.Aquaedukt)) {
                         modifier = 2;
@@ -434,7 +434,7 @@ namespace sanjuan {
                     }
                 }break;
                 case CardDefinition.Type.Brunnen: {
-                    if (isMidGameLate || productionBuildingCountInHand<2) {
+                    if (isMidGameLate || productionBuildingCountInPlayArea<2) {
                         modifier = 0;
                     } else {
                         modifier = 2;
@@ -449,7 +449,7 @@ namespace sanjuan {
                 }break;
                 case CardDefinition.Type.Schreinerei: {
                     if (isEarlyGame || isMidGameEarly) { modifier += 1; }
-                    if (productionBuildingCountInHand >= 2 || player.playArea.hasAny(CardDefinition.Type.Goldgrube, CardDefinition.Type.Praefektur)) { modifier += 1; }
+                    if (productionBuildingCountInPlayArea >= 2 || player.playArea.hasAny(CardDefinition.Type.Goldgrube, CardDefinition.Type.Praefektur)) { modifier += 1; }
                     if (player.playArea.has(CardDefinition.Type.Armenhaus)) { modifier -= 1; }
                 } break;
                 case CardDefinition.Type.Kapelle: {
@@ -498,7 +498,7 @@ namespace sanjuan {
                     } else { modifier = 0; }
                 }break;
                 case CardDefinition.Type.Zunfthalle: {          
-                    if (productionBuildingCountInHand > 4) { modifier= 4; }
+                    if (productionBuildingCountInPlayArea > 4) { modifier= 4; }
                     else if (buildingCountInPlayArea > 5) { modifier = 3; }
                     else { modifier = 0; }
                 }break;

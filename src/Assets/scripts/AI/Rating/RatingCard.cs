@@ -155,13 +155,13 @@ namespace sanjuan
                     return RatingPhase.phaseChance(Effect.Phase.Haendler, game.players.Count) * desiredFactor * rounds_to_come;
                 case CardDefinition.Type.Brunnen:
                     var prodCards2 = player.playArea.cards.Where(c => c.isProductionCard()).Count();
-                    var hasQ = player.hasInPlay(CardDefinition.Type.Aquaedukt);
+                    var hasAquaedukt = player.hasInPlay(CardDefinition.Type.Aquaedukt);
                     var desiredFactor2 = 0f;
-                    if (prodCards2 == 2 && !hasQ)
+                    if (prodCards2 == 2 && !hasAquaedukt)
                     {
                         desiredFactor2 = 0.5f;
                     }
-                    else if (prodCards2 >= 3 || (prodCards2 >= 2 && hasQ))
+                    else if (prodCards2 >= 3 || (prodCards2 >= 2 && hasAquaedukt))
                     {
                         desiredFactor2 = 1f;
                     }

@@ -44,9 +44,9 @@ namespace sanjuan {
             if (isMoreThanNPossibilities(gameState, 1)) {
                 Profile.start("searchNextBestAction");
             
-                MonteCarloSearchTree<GameStateAction, GameState>.MonteCarloSearch nextBestState = new MonteCarloSearchTree<GameStateAction, GameState>.MonteCarloSearch(gameState);
+                MonteCarloSearchTree<GameStateAction, GameState>.MonteCarloSearch search = new MonteCarloSearchTree<GameStateAction, GameState>.MonteCarloSearch(gameState);
         
-                action = nextBestState.searchNextBestAction(hasTimeLeft);
+                action = search.searchNextBestAction(hasTimeLeft);
 
                 Profile.end();
             } else {

@@ -106,9 +106,9 @@ public class MonteCarloSearchTree<A, G> where G : MonteCarloSearchableGame<A> wh
 		//           and stop the search after that
 		public A getMostVisitedAction() {
 			var maxVisits = children.Select(c => ((int)c.nVisits)).Max();
-			var childsWithMaxValue = children.Where(c => ((int)c.nVisits) == maxVisits);
+			var childsWithMaxVisits = children.Where(c => ((int)c.nVisits) == maxVisits);
 
-			var mostVisitedChild = childsWithMaxValue.FirstOrDefault();
+			var mostVisitedChild = childsWithMaxVisits.FirstOrDefault();
 			
 			if (mostVisitedChild != null) {
 				return mostVisitedChild.actionToReachThis;

@@ -578,7 +578,7 @@ public class NetworkManager : MonoBehaviour
 
     public void startMatchmaking(int playerCount, uint playerAttributes, uint playerGroup, Action finished, Action error)
     {
-        StartCoroutine(coStartMatchmaking(playerCount, playerAttributes, playerGroup, 120, finished, error));
+        StartCoroutine(coStartMatchmaking(playerCount, playerAttributes, playerGroup, ApplicationDefines.MATCHMAKING_TIMEOUT, finished, error));
     }
 
     byte[] convertMessateToRawBuffer(NetworkMessage message)

@@ -11,27 +11,27 @@ public static class MatchMatching
     {
         if (humanPlayers == 2 && aiPlayers == 0)
         {
-            return 11u;
+            return ApplicationDefines.NETWORK_GROUP_2H_0A;
         }
         if (humanPlayers == 3 && aiPlayers == 0)
         {
-            return 12u;
+            return ApplicationDefines.NETWORK_GROUP_3H_0A;
         }
         if (humanPlayers == 4 && aiPlayers == 0)
         {
-            return 13u;
+            return ApplicationDefines.NETWORK_GROUP_4H_0A;
         }
         if (humanPlayers == 2 && aiPlayers == 1)
         {
-            return 14u;
+            return ApplicationDefines.NETWORK_GROUP_2H_1A;
         }
         if (humanPlayers == 2 && aiPlayers == 2)
         {
-            return 15u;
+            return ApplicationDefines.NETWORK_GROUP_2H_2A;
         }
         if (humanPlayers == 3 && aiPlayers == 1)
         {
-            return 16u;
+            return ApplicationDefines.NETWORK_GROUP_3H_1A;
         }
         return 0u;
     }

@@ -217,7 +217,7 @@ public class FSMPeer
 		}
 		foreach (KeyValuePair<string, RemotePlayerState> item2 in gcIdStateMap)
 		{
-			if (UnityEngine.Time.time - item2.Value.lastKeepAliveTime > 60f)
+			if (UnityEngine.Time.time - item2.Value.lastKeepAliveTime > ApplicationDefines.NETWORK_FRIENDLY_KICK_TIMEOUT)
 			{
 				MultiplayerGameRouter.instance().playerTimerExpired(item2.Key);
 			}
@@ -484,12 +484,12 @@ public class FSMPeer
         Log.instance().write("FSMPEER", "tick post STATE " + stateMachine.state);
         Log.instance().write("FSMPEER", string.Format("isIntentionToHost={0} isOtherHosterPresent={1} isHighestWithIntention={2}", isIntentionToHost(), isOtherHosterPresent(), isHighestWithIntention()));
         Log.instance().write("FSMPEER", messages.ToString());
-        if (UnityEngine.Time.time - lastResendTime > 5f)
+        if (UnityEngine.Time.time - lastResendTime > ApplicationDefines.NETWORK_RESEND_TIMEOUT)
         {
             lastResendTime = UnityEngine.Time.time;
             stateMachine.notifyTrigger(Trigger.RESEND);
         }
-        if (UnityEngine.Time.time - lastTimeoutTime > 120f)
+        if (UnityEngine.Time.time - lastTimeoutTime > ApplicationDefines.NETWORK_PEER_TIMEOUT)
         {
             resetTimeout();
             stateMachine.notifyTrigger(Trigger.TIMEOUT);

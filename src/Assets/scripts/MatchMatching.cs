@@ -2,9 +2,9 @@ public static class MatchMatching
 {
     public static uint getPlayerAttributesForDistinctSlots(int playerSlot, int totalNumberOfPlayers)
     {
-        uint num = ((playerSlot == 0) ? 255u : 0u);
-        int num2 = 24 / totalNumberOfPlayers;
-        return num | (((1u << num2) - 1) << 8 + playerSlot * num2);
+        uint firstSlotBits = ((playerSlot == 0) ? 255u : 0u);
+        int bitsPerSlot = 24 / totalNumberOfPlayers;
+        return firstSlotBits | (((1u << bitsPerSlot) - 1) << 8 + playerSlot * bitsPerSlot);
     }
 
     public static uint getPlayerGroup(int humanPlayers, int aiPlayers)

@@ -210,16 +210,16 @@ public class FSMPeer
 			gameHash = game.calculateHash();
 		}
 		MultiplayerGameRouter.instance().sendMessageToAll(new NetworkMessageKeepAlive(ownGcId, actionSequenceNumber, gameHash));
-		int num = 0;
+		int highestActionSequenceNumber = 0;
 		foreach (KeyValuePair<string, RemotePlayerState> item in gcIdStateMap)
 		{
-			num = Math.Max(item.Value.actionSequenceNumber, num);
+			highestActionSequenceNumber = Math.Max(item.Value.actionSequenceNumber, highestActionSequenceNumber);
 		}
-		foreach (KeyValuePair<string, RemotePlayerState> item2 in gcIdStateMap)
+		foreach (KeyValuePair<string, RemotePlayerState> item in gcIdStateMap)
 		{
-			if (UnityEngine.Time.time - item2.Value.lastKeepAliveTime > ApplicationDefines.NETWORK_FRIENDLY_KICK_TIMEOUT)
+			if (UnityEngine.Time.time - item.Value.lastKeepAliveTime > ApplicationDefines.NETWORK_FRIENDLY_KICK_TIMEOUT)
 			{
-				MultiplayerGameRouter.instance().playerTimerExpired(item2.Key);
+				MultiplayerGameRouter.instance().playerTimerExpired(item.Key);
 			}
 		}
 	}
@@ -227,10 +227,10 @@ public class FSMPeer
 	protected void processStandartIngameMessages()
 	{
 		Log.instance().write("FSMPEER", string.Format("processStandartIngameMessages count={0}", messages.countMessages()));
-		foreach (NetworkMessageName item in messages.enumPopMessagesOfType<NetworkMessageName>(NetworkMessage.Type.NAME))
+		foreach (NetworkMessageName nameMessage in messages.enumPopMessagesOfType<NetworkMessageName>(NetworkMessage.Type.NAME))
 		{
 			resetTimeout();
-			MultiplayerGameRouter.instance().setPlayerName(item.playerId, item.name);
+			MultiplayerGameRouter.instance().setPlayerName(nameMessage.playerId, nameMessage.name);
 		}
 		int currentActionSequenceNumber = MultiplayerGameRouter.instance().getGame().actionSequenceNumber;
 		messages.removeMessagesWhere(delegate (NetworkMessage msg)
@@ -261,86 +261,86 @@ public class FSMPeer
 			case CurrentRequestedInput.Type.CHOOSE_CARDS:
 				if (messages.hasMessageOfType(NetworkMessage.Type.CHOOSE_CARDS))
 				{
-					foreach (NetworkMessageChooseCards item2 in messages.enumMessagesOfType<NetworkMessageChooseCards>(NetworkMessage.Type.CHOOSE_CARDS).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
+					foreach (NetworkMessageChooseCards chooseCardsMessage in messages.enumMessagesOfType<NetworkMessageChooseCards>(NetworkMessage.Type.CHOOSE_CARDS).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
 					{
 						resetTimeout();
-						messages.removeMessage(item2);
-						MultiplayerGameRouter.instance().triggerChooseCardResult(item2);
+						messages.removeMessage(chooseCardsMessage);
+						MultiplayerGameRouter.instance().triggerChooseCardResult(chooseCardsMessage);
 					}
 				}
 				break;
 			case CurrentRequestedInput.Type.CHOOSE_USE_BIBLIOTHEK_NOW:
 				if (messages.hasMessageOfType(NetworkMessage.Type.CHOOSE_BIBLIOTHEKNOW))
 				{
-					foreach (NetworkMessageChooseBibliothekNow item3 in messages.enumMessagesOfType<NetworkMessageChooseBibliothekNow>(NetworkMessage.Type.CHOOSE_BIBLIOTHEKNOW).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
+					foreach (NetworkMessageChooseBibliothekNow bibliothekNowMessage in messages.enumMessagesOfType<NetworkMessageChooseBibliothekNow>(NetworkMessage.Type.CHOOSE_BIBLIOTHEKNOW).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
 					{
 						resetTimeout();
-						messages.removeMessage(item3);
-						MultiplayerGameRouter.instance().triggerChooseUseBibliothekNow(item3);
+						messages.removeMessage(bibliothekNowMessage);
+						MultiplayerGameRouter.instance().triggerChooseUseBibliothekNow(bibliothekNowMessage);
 					}
 				}
 				break;
 			case CurrentRequestedInput.Type.CHOOSE_PHASE:
 				if (messages.hasMessageOfType(NetworkMessage.Type.CHOOSE_PHASE))
 				{
-					foreach (NetworkMessageChoosePhase item4 in messages.enumMessagesOfType<NetworkMessageChoosePhase>(NetworkMessage.Type.CHOOSE_PHASE).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
+					foreach (NetworkMessageChoosePhase choosePhaseMessage in messages.enumMessagesOfType<NetworkMessageChoosePhase>(NetworkMessage.Type.CHOOSE_PHASE).Where(m => m.player == currentRequestedInput.playerId).Take(1).ToList())
 					{
 						resetTimeout();
-						messages.removeMessage(item4);
-						MultiplayerGameRouter.instance().triggerChoosePhaseResult(item4);
+						messages.removeMessage(choosePhaseMessage);
+						MultiplayerGameRouter.instance().triggerChoosePhaseResult(choosePhaseMessage);
 					}
 				}
 				break;
 			}
 		}
-		foreach (NetworkMessagePlayerLeft item5 in messages.enumPopMessagesOfType<NetworkMessagePlayerLeft>(NetworkMessage.Type.PLAYER_LEFT))
+		foreach (NetworkMessagePlayerLeft playerLeftMessage in messages.enumPopMessagesOfType<NetworkMessagePlayerLeft>(NetworkMessage.Type.PLAYER_LEFT))
 		{
 			string ownGcId = NetworkManager.instance().getOwnGcId();
-			if (!(item5.gcId == ownGcId) && !MultiplayerGameRouter.instance().hasLeftTheGame(ownGcId))
+			if (!(playerLeftMessage.gcId == ownGcId) && !MultiplayerGameRouter.instance().hasLeftTheGame(ownGcId))
 			{
 				resetTimeout();
-				MultiplayerGameRouter.instance().handleLeavingPlayer(item5.gcId, item5.playerId);
+				MultiplayerGameRouter.instance().handleLeavingPlayer(playerLeftMessage.gcId, playerLeftMessage.playerId);
 			}
 		}
-		foreach (NetworkMessageReplacePlayerByAi item6 in messages.enumPopMessagesOfType<NetworkMessageReplacePlayerByAi>(NetworkMessage.Type.REPLACE_BY_AI))
+		foreach (NetworkMessageReplacePlayerByAi replaceByAiMessage in messages.enumPopMessagesOfType<NetworkMessageReplacePlayerByAi>(NetworkMessage.Type.REPLACE_BY_AI))
 		{
-			MultiplayerGameRouter.instance().playerGotReplacedByAi(item6.replacePlayerId, item6.newHosterGcId, (AIPlayerFactory.Strength)item6.aiStrength, item6.aiImage);
+			MultiplayerGameRouter.instance().playerGotReplacedByAi(replaceByAiMessage.replacePlayerId, replaceByAiMessage.newHosterGcId, (AIPlayerFactory.Strength)replaceByAiMessage.aiStrength, replaceByAiMessage.aiImage);
 			resetTimeout();
 		}
-		foreach (NetworkMessageKeepAlive item7 in messages.enumPopMessagesOfType<NetworkMessageKeepAlive>(NetworkMessage.Type.KEEP_ALIVE))
+		foreach (NetworkMessageKeepAlive keepAliveMessage in messages.enumPopMessagesOfType<NetworkMessageKeepAlive>(NetworkMessage.Type.KEEP_ALIVE))
 		{
-			if (!gcIdStateMap.ContainsKey(item7.gcId))
+			if (!gcIdStateMap.ContainsKey(keepAliveMessage.gcId))
 			{
-				gcIdStateMap[item7.gcId] = new RemotePlayerState
+				gcIdStateMap[keepAliveMessage.gcId] = new RemotePlayerState
 				{
-					gcId = item7.gcId
+					gcId = keepAliveMessage.gcId
 				};
 			}
-			if (item7.actionSequenceNumber >= gcIdStateMap[item7.gcId].actionSequenceNumber)
+			if (keepAliveMessage.actionSequenceNumber >= gcIdStateMap[keepAliveMessage.gcId].actionSequenceNumber)
 			{
-				if (gcIdStateMap[item7.gcId].actionSequenceNumber == item7.actionSequenceNumber)
+				if (gcIdStateMap[keepAliveMessage.gcId].actionSequenceNumber == keepAliveMessage.actionSequenceNumber)
 				{
-					gcIdStateMap[item7.gcId].numberOfPacketsWithoutSequenceChange++;
+					gcIdStateMap[keepAliveMessage.gcId].numberOfPacketsWithoutSequenceChange++;
 				}
 				else
 				{
-					gcIdStateMap[item7.gcId].numberOfPacketsWithoutSequenceChange = 0;
-					gcIdStateMap[item7.gcId].actionSequenceNumber = item7.actionSequenceNumber;
+					gcIdStateMap[keepAliveMessage.gcId].numberOfPacketsWithoutSequenceChange = 0;
+					gcIdStateMap[keepAliveMessage.gcId].actionSequenceNumber = keepAliveMessage.actionSequenceNumber;
 				}
-				gcIdStateMap[item7.gcId].gameHash = item7.gameHash;
-				gcIdStateMap[item7.gcId].lastKeepAliveTime = UnityEngine.Time.time;
+				gcIdStateMap[keepAliveMessage.gcId].gameHash = keepAliveMessage.gameHash;
+				gcIdStateMap[keepAliveMessage.gcId].lastKeepAliveTime = UnityEngine.Time.time;
 			}
 		}
-		foreach (NetworkMessageResync item8 in messages.enumPopMessagesOfType<NetworkMessageResync>(NetworkMessage.Type.RESYNC))
+		foreach (NetworkMessageResync resyncMessage in messages.enumPopMessagesOfType<NetworkMessageResync>(NetworkMessage.Type.RESYNC))
 		{
 			Game game = MultiplayerGameRouter.instance().getGame();
-			Log.instance().write("FSMPEER", string.Format("resync recv msg.hash={0} msg.seq={1} game.hash={2} game.seq={3}", item8.gameHash, item8.actionSequenceNumber, game.calculateHash(), game.actionSequenceNumber));
-			if (item8.gameHash != game.calculateHash() || item8.actionSequenceNumber != game.actionSequenceNumber)
+			Log.instance().write("FSMPEER", string.Format("resync recv msg.hash={0} msg.seq={1} game.hash={2} game.seq={3}", resyncMessage.gameHash, resyncMessage.actionSequenceNumber, game.calculateHash(), game.actionSequenceNumber));
+			if (resyncMessage.gameHash != game.calculateHash() || resyncMessage.actionSequenceNumber != game.actionSequenceNumber)
 			{
-				if (item8.actionSequenceNumber >= game.actionSequenceNumber)
+				if (resyncMessage.actionSequenceNumber >= game.actionSequenceNumber)
 				{
-					Log.instance().write("FSMPEER", string.Format("resync to newer state input={0}", item8.currentRequestedInput));
-					MultiplayerGameRouter.instance().resync(item8.fsmGameLoop, item8.currentRequestedInput);
+					Log.instance().write("FSMPEER", string.Format("resync to newer state input={0}", resyncMessage.currentRequestedInput));
+					MultiplayerGameRouter.instance().resync(resyncMessage.fsmGameLoop, resyncMessage.currentRequestedInput);
 				}
 			}
 		}
@@ -362,45 +362,45 @@ public class FSMPeer
 
 	protected bool isOtherHosterPresent()
 	{
-		List<string> list = new List<string>();
+		List<string> hostGcIds = new List<string>();
 		foreach (NetworkMessageIntention item in messages.enumMessagesOfType<NetworkMessageIntention>(NetworkMessage.Type.INTENTION))
 		{
-			if (item.intention == NetworkMessageIntention.Intention.HOST && !list.Contains(item.gcId))
+			if (item.intention == NetworkMessageIntention.Intention.HOST && !hostGcIds.Contains(item.gcId))
 			{
-				list.Add(item.gcId);
+				hostGcIds.Add(item.gcId);
 			}
 		}
 		if (isIntentionToHost())
 		{
-			return list.Count > 1;
+			return hostGcIds.Count > 1;
 		}
-		return list.Count > 0;
+		return hostGcIds.Count > 0;
 	}
 
     protected bool isIntentPresentFromEverybody()
     {
-        List<string> list = new List<string>();
-        List<string> list2 = new List<string>();
+        List<string> hostGcIds = new List<string>();
+        List<string> joinGcIds = new List<string>();
         foreach (NetworkMessageIntention item in messages.enumMessagesOfType<NetworkMessageIntention>(NetworkMessage.Type.INTENTION))
         {
-            if (item.intention == NetworkMessageIntention.Intention.HOST && !list.Contains(item.gcId))
+            if (item.intention == NetworkMessageIntention.Intention.HOST && !hostGcIds.Contains(item.gcId))
             {
-                list.Add(item.gcId);
+                hostGcIds.Add(item.gcId);
             }
-            if (item.intention == NetworkMessageIntention.Intention.JOIN && !list2.Contains(item.gcId))
+            if (item.intention == NetworkMessageIntention.Intention.JOIN && !joinGcIds.Contains(item.gcId))
             {
-                list2.Add(item.gcId);
+                joinGcIds.Add(item.gcId);
             }
         }
-        int num = list.Count + list2.Count;
-        Log.instance().write("FSMPEER", string.Format("host cnt: {0}  --  join intents cnt: {1}  --  connected players cnt: {2}", list.Count, list2.Count, NetworkManager.instance().numberOfAllConnectedPlayers()));
-        return num > 1 && num == NetworkManager.instance().numberOfAllConnectedPlayers();
+        int intentCount = hostGcIds.Count + joinGcIds.Count;
+        Log.instance().write("FSMPEER", string.Format("host cnt: {0}  --  join intents cnt: {1}  --  connected players cnt: {2}", hostGcIds.Count, joinGcIds.Count, NetworkManager.instance().numberOfAllConnectedPlayers()));
+        return intentCount > 1 && intentCount == NetworkManager.instance().numberOfAllConnectedPlayers();
     }
 
 	protected bool isMsgPresentFromEverybody(NetworkMessage.Type type)
 	{
-		int num = messages.countMessagesOfType(type);
-		return num > 1 && num == NetworkManager.instance().numberOfAllConnectedPlayers();
+		int messageCount = messages.countMessagesOfType(type);
+		return messageCount > 1 && messageCount == NetworkManager.instance().numberOfAllConnectedPlayers();
 	}
 
 	protected NetworkMessageIntention.Intention getIntentionFromGcId(string gcId)

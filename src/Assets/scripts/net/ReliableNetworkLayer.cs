@@ -206,8 +206,8 @@ public class ReliableNetworkLayer : MonoBehaviour {
 				pi.lastAckSequenceNr = expectedMessageNr;
 			} else if (m.sequenceNr < expectedMessageNr) {
 				Log.instance().write("RNETL", "old message received: " + m);
-				var ack2 = new Message(Message.Type.ACK_DATA, output.getOwnId (), m.sequenceNr, new byte[0]);
-				output.sendRawMessageToPeers(pi.senderId, Message.toBuffer (ack2));
+				var ack = new Message(Message.Type.ACK_DATA, output.getOwnId (), m.sequenceNr, new byte[0]);
+				output.sendRawMessageToPeers(pi.senderId, Message.toBuffer (ack));
 			} else {
 				Log.instance().write("RNETL", "out of order message received -> dropped: " + m + " - expected seq: " + expectedMessageNr);
 			}

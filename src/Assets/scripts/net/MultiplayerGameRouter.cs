@@ -747,21 +747,21 @@ public class MultiplayerGameRouter : MonoBehaviour
 		game.setupStandardPriceTable ();
 		game.shuffle ();
 		
-		var aiPlayerIdMap = new Dictionary<int, string>();
+		var pidGcIdMap = new Dictionary<int, string>();
 		var aiStrengthMap = new Dictionary<int, sanjuan.AIPlayerFactory.Strength>();
-		var aiImagesStrengthMap = new Dictionary<int, int>();
+		var aiImagesMap = new Dictionary<int, int>();
 		
 		Log.instance().write("MULTIGAMERTR", string.Format("playercount={0}", playerCount));
 		
 		//for sending later (for the client to know which ids it are)
-		var aid = 1;
+		var nextPlayerId = 1;
 
 		for(int i=0; i < 4; i++) //arrays are filled up to 4, even if playercount really is less.
 		{
 			if (config.playerTypes[i] == ApplicationDefines.PlayerType.NONE)
 				continue;
 
-			var id = aid++;
+			var id = nextPlayerId++;
 
 			var gcId = config.gamecenterPlayerIds[i];
 
@@ -775,7 +775,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 				//but how do we map letters to ids? we just pick an id which is derived from the
 				//location in the ID list.
 				if(gcId != null && gcId.Length > 0){
-					aiPlayerIdMap[id] = gcId;
+					pidGcIdMap[id] = gcId;
 				}
 
 				Log.instance().write("MULTIGAMERTR", "MGameRouter: PLAYER SETUP -> " + id );
@@ -788,7 +788,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 				{
 					//sending AI info for AI player (doesn't make sense for remote players
 					aiStrengthMap[id] = config.aiStrengths[i];
-					aiImagesStrengthMap[id] = config.aiImages[i];
+					aiImagesMap[id] = config.aiImages[i];
 					p.aiStrength = config.aiStrengths[i];
 					p.aiImage = config.aiImages[i];
 					p.type = sanjuan.Player.Type.LocalAI;
@@ -797,7 +797,7 @@ public class MultiplayerGameRouter : MonoBehaviour
 				if(config.playerTypes[i] == ApplicationDefines.PlayerType.CPU_REMOTE)
 				{
 					aiStrengthMap[id] = config.aiStrengths[i];
-					aiImagesStrengthMap[id] = config.aiImages[i];
+					aiImagesMap[id] = config.aiImages[i];
 					p.aiStrength = config.aiStrengths[i];
 					p.aiImage = config.aiImages[i];
 					p.type = sanjuan.Player.Type.RemoteAI;
@@ -813,9 +813,9 @@ public class MultiplayerGameRouter : MonoBehaviour
 		
 		//send meta data
 		var startingPlayerId = config.playerTypes.Take(config.startingPlayer + 1).Count(t => t != ApplicationDefines.PlayerType.NONE); // the id given to the starting slot's player above
-		var maxPoints = 1;
-		var config2 = new NetworkMessageConfig(startingPlayerId, maxPoints, aiPlayerIdMap, aiStrengthMap, aiImagesStrengthMap, false); //starting player must be FIRST
-		sendMessageToAll(config2);
+		var aiHostingPlayerId = 1;
+		var configMessage = new NetworkMessageConfig(startingPlayerId, aiHostingPlayerId, pidGcIdMap, aiStrengthMap, aiImagesMap, false); //starting player must be FIRST
+		sendMessageToAll(configMessage);
 	}
 
 	public void setupAndSendRandomGame()
@@ -850,13 +850,13 @@ public class MultiplayerGameRouter : MonoBehaviour
 		sendMessageToAll(gameData);	
 		
 		var startingPlayerId = UnityEngine.Random.Range (1, playerCount + 1);
-		var maxPoints = 1; 
+		var aiHostingPlayerId = 1; 
 		
 		
 		//send individual network message configs with own regarding input id set
 		foreach (var item in pidGcIdMap) {
-			var config2 = new NetworkMessageConfig(startingPlayerId, maxPoints, pidGcIdMap, new Dictionary<int, sanjuan.AIPlayerFactory.Strength>(), new Dictionary<int, int>(), true);
-			NetworkManager.instance().sendNetworkMessageToGcId(item.Value, config2);
+			var configMessage = new NetworkMessageConfig(startingPlayerId, aiHostingPlayerId, pidGcIdMap, new Dictionary<int, sanjuan.AIPlayerFactory.Strength>(), new Dictionary<int, int>(), true);
+			NetworkManager.instance().sendNetworkMessageToGcId(item.Value, configMessage);
 		}
 	}
 	

@@ -174,12 +174,12 @@ namespace sanjuan
 		}
 		
 		protected void actionStart() {
-			int helper = 1;
+			int priviledgeValue = 1;
 			if (isBibliothekActive)
-                helper++;
+                priviledgeValue++;
 			
 			queuedPlayers.Clear();
-			queuedPlayers.Add(new PlayerWithParameters(firstPlayer, helper));
+			queuedPlayers.Add(new PlayerWithParameters(firstPlayer, priviledgeValue));
             foreach (Player player in otherPlayers)
             {
                 queuedPlayers.Add(new PlayerWithParameters(player, 0));

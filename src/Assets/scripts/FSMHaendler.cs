@@ -124,12 +124,12 @@ namespace sanjuan
 		}
 		
 		protected void actionStart() {
-			int helper = 2;
+			int priviledgeValue = 2;
 			if (isBibliothekActive)
-                helper++;
+                priviledgeValue++;
 			
 			queuedPlayers.Clear();
-			queuedPlayers.Add(new PlayerWithParameters(firstPlayer, helper));
+			queuedPlayers.Add(new PlayerWithParameters(firstPlayer, priviledgeValue));
             foreach (Player player in otherPlayers)
             {
                 queuedPlayers.Add(new PlayerWithParameters(player, 1));

@@ -139,14 +139,14 @@ namespace sanjuan
 
 		protected void actionStart()
 		{
-			int multiplicator = 2;
+			int priviledgeValue = 2;
 			if (isBibliothekActive) 
 			{
-				multiplicator++;
+				priviledgeValue++;
 			}
 
 			queuedPlayers.Clear ();
-			queuedPlayers.Add(new FSMPhase.PlayerWithParameters(firstPlayer, multiplicator));
+			queuedPlayers.Add(new FSMPhase.PlayerWithParameters(firstPlayer, priviledgeValue));
 			foreach (var player in otherPlayers) 
 			{
 				queuedPlayers.Add (new FSMPhase.PlayerWithParameters(player, 1));

@@ -128,12 +128,12 @@ namespace sanjuan
          firstPlayer = JsonUtils.playerFromJsonData(game, t["base_firstPlayer"]);
          otherPlayers = JsonUtils.playersFromJsonData(game, t["base_otherPlayers"]);
          activePlayer = JsonUtils.playerFromJsonData(game, t["base_activePlayer"]);
-         var j = JsonUtils.playersFromJsonData(game, t["base_queuedPlayers_player"]);
-         var k = JsonUtils.toIntEnumerable(t["base_queuedPlayers_priviledgeValue"]).toList();
+         var players = JsonUtils.playersFromJsonData(game, t["base_queuedPlayers_player"]);
+         var priviledgeValues = JsonUtils.toIntEnumerable(t["base_queuedPlayers_priviledgeValue"]).toList();
          queuedPlayers.Clear();
-         for (int i = 0; i < j.Count; i++)
+         for (int i = 0; i < players.Count; i++)
          {
-            queuedPlayers.Add(new PlayerWithParameters(j[i], k[i]));
+            queuedPlayers.Add(new PlayerWithParameters(players[i], priviledgeValues[i]));
          }
          isBibliothekActive = (bool) t["base_isBibliothekActive"];
          numberThisRound = int.Parse(t["base_numberThisRound"].ToString());
@@ -163,9 +163,9 @@ namespace sanjuan
          t["base_numberThisRound"] = numberThisRound;
          if (currentChooseCardsRequest != null)
          {
-            var k = new Hashtable();
-            currentChooseCardsRequest.toHashtable(k);
-            t["base_currentChooseCardsRequest"] = k;
+            var chooseCardHashtable = new Hashtable();
+            currentChooseCardsRequest.toHashtable(chooseCardHashtable);
+            t["base_currentChooseCardsRequest"] = chooseCardHashtable;
          }
          else
          {

@@ -680,9 +680,7 @@ public class NetworkManager : MonoBehaviour
         string json = Encoding.UTF8.GetString(bytes, 1, bytes.Length - 1);
         Log.instance().write("NETMNG", "receivedRawBytes: " + json);
 
-        var message = NetworkMessageFactory.create(type, json);
-
-        return message;
+        return NetworkMessageFactory.create(type, json);
     }
 
     #region GPG CallBacks

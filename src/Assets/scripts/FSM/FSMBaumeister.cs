@@ -392,10 +392,9 @@ namespace sanjuan
 			List<Card> oldPlayerHand = new List<Card>(activePlayer.hand.cards);
 
 			// discard/reserve the payment cards; tucked goods are tucked under another card (but belong to the same player)
-			var paymentAsCards = selectedCardsToPayWith;
 			List<Card> usedCards = new List<Card>();
 			List<Card> usedGoods = new List<Card>();
-			foreach(var paymentCard in paymentAsCards) {
+			foreach(var paymentCard in selectedCardsToPayWith) {
 				if(data.productionBuildingsWithGoodsForPayment.Contains(paymentCard)) {
 					game.deck.discardCard(paymentCard.cardOnTop);
 					paymentCard.cardOnTop = null;

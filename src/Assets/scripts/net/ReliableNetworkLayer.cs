@@ -234,7 +234,6 @@ public class ReliableNetworkLayer : MonoBehaviour {
 
 	public void retransmit () {
 		foreach (var pairs in peers) {
-			var key = pairs.Key;
 			var pi = pairs.Value;
 
 			foreach (var msg in pi.notAckMessages) {

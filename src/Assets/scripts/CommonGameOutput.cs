@@ -33,7 +33,7 @@ using sanjuan;
 
 		protected float getAnimFactor()
 		{
-			int paceIndex = (int)StorageManager.getInstance().getIntValueWithDefault("animation_speed_setting", 2);
+			int paceIndex = StorageManager.getInstance().getIntValueWithDefault("animation_speed_setting", 2);
 			float factor = 1f;
 			switch(paceIndex) {
 				case 0:

@@ -333,12 +333,12 @@ public class TutorialMananger : MonoBehaviour
 		foreach (var gameObjectName in gameObjectNames) {
 			foreach (var p in findByAbsolutePath(gameObjectName)) {
 				if (p != null) {
-					var p1 = p.findComponentDeep<BoxCollider>();
-					var p2 = new GameObject();
-					var p3 = p2.AddComponent<BlockTrigger>();
-					p3.blockThis = p1;
-					p3.passthroughDoubleClicks = true;
-					blocks.Add(p2);
+					var boxCollider = p.findComponentDeep<BoxCollider>();
+					var blocker = new GameObject();
+					var trigger = blocker.AddComponent<BlockTrigger>();
+					trigger.blockThis = boxCollider;
+					trigger.passthroughDoubleClicks = true;
+					blocks.Add(blocker);
 				}
 			}
 		}
@@ -349,10 +349,10 @@ public class TutorialMananger : MonoBehaviour
 		foreach (var gameObjectName in gameObjectNames) {
 			foreach (var p in findByAbsolutePath(gameObjectName)) {
 				if (p != null) {
-					var p1 = p.enumComponentsDeep<Collider>();
-					foreach (var p2 in p1) {
-						Log.instance().write("TUTORIAL", "set collider " + isEnabled + " " + p2.gameObject.pathToString());
-						p2.enabled = isEnabled;
+					var colliders = p.enumComponentsDeep<Collider>();
+					foreach (var collider in colliders) {
+						Log.instance().write("TUTORIAL", "set collider " + isEnabled + " " + collider.gameObject.pathToString());
+						collider.enabled = isEnabled;
 					}
 				}
 			}
@@ -411,8 +411,8 @@ public class TutorialMananger : MonoBehaviour
 	{
 		var objs = FindObjectsOfType(typeof(PlayerDisplay));
 		foreach (var obj in objs) {
-			var obj1 = (PlayerDisplay)obj;
-			obj1.isTutorialHiddenPlayarea = isHidden;
+			var display = (PlayerDisplay)obj;
+			display.isTutorialHiddenPlayarea = isHidden;
 		}
 	}
 

@@ -104,9 +104,9 @@ public class IPhonePlayArea : MonoBehaviour, GraphicalPlayArea
 		}
 			
 		Player p = game.players[0];
-		GameObject position2 = GameObject.Find("mainPlayer");
+		GameObject mainPlayerObject = GameObject.Find("mainPlayer");
 		
-		if (position2 == null)
+		if (mainPlayerObject == null)
 		{
 			string prefab = "Prefabs/PrefIPhonePlayerDisplayLarge";
 			
@@ -115,14 +115,14 @@ public class IPhonePlayArea : MonoBehaviour, GraphicalPlayArea
 				prefab = "Prefabs/PrefIPhone5PlayerDisplayLarge";
 			}
 			
-			position2 = (GameObject)Instantiate(Resources.Load(prefab));
-			position2.name = "mainPlayer";
+			mainPlayerObject = (GameObject)Instantiate(Resources.Load(prefab));
+			mainPlayerObject.name = "mainPlayer";
 		}
 		
 		
-		position2.transform.position = new Vector3(0, 0, 0);
+		mainPlayerObject.transform.position = new Vector3(0, 0, 0);
 		
-		mainPlayer = (position2.GetComponent<IPhonePlayerDisplayLarge>());
+		mainPlayer = (mainPlayerObject.GetComponent<IPhonePlayerDisplayLarge>());
 		mainPlayer.player = p;
 		mainPlayer.game = game;
 		

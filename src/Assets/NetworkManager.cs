@@ -578,7 +578,7 @@ public class NetworkManager : MonoBehaviour
 
     public void startMatchmaking(int playerCount, uint playerAttributes, uint playerGroup, Action finished, Action error)
     {
-        StartCoroutine(coStartMatchmaking(playerCount, playerAttributes, playerGroup, 120, finished, error));
+        StartCoroutine(coStartMatchmaking(playerCount, playerAttributes, playerGroup, ApplicationDefines.MATCHMAKING_TIMEOUT, finished, error));
     }
 
     byte[] convertMessateToRawBuffer(NetworkMessage message)
@@ -680,9 +680,7 @@ public class NetworkManager : MonoBehaviour
         string json = Encoding.UTF8.GetString(bytes, 1, bytes.Length - 1);
         Log.instance().write("NETMNG", "receivedRawBytes: " + json);
 
-        var message = NetworkMessageFactory.create(type, json);
-
-        return message;
+        return NetworkMessageFactory.create(type, json);
     }
 
     #region GPG CallBacks

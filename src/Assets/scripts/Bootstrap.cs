@@ -3,8 +3,7 @@ using UnityEngine;
 public class Bootstrap : MonoBehaviour
 {
 	void Start() {
-		int lang = (int)PlatformHelper.getCurrentLanguage();
-		Tr.setLanguage((Tr.Language)lang);
+		Tr.setLanguage(PlatformHelper.getCurrentLanguage());
 
 		GameObjectHelper.createWithComponent<SoundRouter>("_SOUNDROUTER");
 

@@ -114,8 +114,7 @@ public static class ApplicationDefines
 	}
 
 	public static bool isEnemyCardsHighlighted() {
-		bool highlighted = true;
-		return PlatformHelper.isIPad() == highlighted;
+		return PlatformHelper.isIPad() == true;
 	}
 
 	public const string URL_MORE_GAMES = "itms-apps://itunes.com/apps/garrozadigitalgmbh";

@@ -275,11 +275,11 @@ public class AchievementValues : MonoBehaviour
 
             if (player.hasInPlay(CardDefinition.Type.Rathaus))
             {
-                int violetPurple = player.playArea.cards
+                int violetCount = player.playArea.cards
                     .Where(c => c.color == CardDefinition.Color.Violet)
                     .Count();
 
-                if (violetPurple >= 12)
+                if (violetCount >= 12)
                 {
                     notifyAchievement("ACHIEVEMENT_ID_RATHAUS_VIOLET", 100);
                 }
@@ -331,28 +331,28 @@ public class AchievementValues : MonoBehaviour
 
                 StorageManager sm = PlayerStorage.getCurrentlyAuthenticated();
 
-                int winCount = sm.incrementIntValue(phaseStr, 1);
+                int phaseCount = sm.incrementIntValue(phaseStr, 1);
 
                 switch (phase)
                 {
                     case Effect.Phase.Baumeister:
-                        notifyAchievement("ACHIEVEMENT_ID_PHASE_BAUMEISTER", (float)winCount / 500f * 100f);
+                        notifyAchievement("ACHIEVEMENT_ID_PHASE_BAUMEISTER", (float)phaseCount / 500f * 100f);
                         break;
 
                     case Effect.Phase.Aufseher:
-                        notifyAchievement("ACHIEVEMENT_ID_PHASE_AUFSEHER", (float)winCount / 500f * 100f);
+                        notifyAchievement("ACHIEVEMENT_ID_PHASE_AUFSEHER", (float)phaseCount / 500f * 100f);
                         break;
 
                     case Effect.Phase.Haendler:
-                        notifyAchievement("ACHIEVEMENT_ID_PHASE_HAENDLER", (float)winCount / 500f * 100f);
+                        notifyAchievement("ACHIEVEMENT_ID_PHASE_HAENDLER", (float)phaseCount / 500f * 100f);
                         break;
 
                     case Effect.Phase.Ratsherr:
-                        notifyAchievement("ACHIEVEMENT_ID_PHASE_RATSHERR", (float)winCount / 500f * 100f);
+                        notifyAchievement("ACHIEVEMENT_ID_PHASE_RATSHERR", (float)phaseCount / 500f * 100f);
                         break;
 
                     case Effect.Phase.Goldsucher:
-                        notifyAchievement("ACHIEVEMENT_ID_PHASE_GOLDSUCHER", (float)winCount / 500f * 100f);
+                        notifyAchievement("ACHIEVEMENT_ID_PHASE_GOLDSUCHER", (float)phaseCount / 500f * 100f);
                         break;
                 }
             }

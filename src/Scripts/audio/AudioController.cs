@@ -130,12 +130,12 @@ public class AudioController : MonoBehaviour {
 			return null;
 		}	
 
-		Dictionary<AudioItem, int> audioItems = new Dictionary<AudioItem, int> ();
+		Dictionary<AudioItem, int> chances = new Dictionary<AudioItem, int> ();
 		foreach (AudioItem audioItem in possibleAudioItems) {
-			audioItems[audioItem] = (int)audioItem.m_ChanceToBePlayed;
+			chances[audioItem] = (int)audioItem.m_ChanceToBePlayed;
 		}
 
-		return RandomHelper.pickWeightedRandom<AudioItem>(audioItems);
+		return RandomHelper.pickWeightedRandom<AudioItem>(chances);
 	}
 
 	private void PlayRandomMusic(AudioGroup group) {

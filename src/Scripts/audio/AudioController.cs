@@ -187,9 +187,7 @@ public class AudioController : MonoBehaviour {
 	}
 
 	private void PlayNextMusic(string empty) {
-		int currentMusicPosition = -1;
-
-		currentMusicPosition = GetCurrentMusicIndex ();
+		int currentMusicPosition = GetCurrentMusicIndex ();
 		if (currentMusicPosition != -1) {
 			int newIndex = (currentMusicPosition + 1) % m_MusicAudioItemList.Count;			
 			SwitchMusic (m_MusicAudioItemList [newIndex].m_AudioName);

@@ -8,8 +8,7 @@ public static class GameObjectExtensions
     public static T createChildWith<T>(this GameObject root, string name) where T : Component
     {
         GameObject o = root.createChild(name);
-        T comp = o.AddComponent<T>();
-        return comp;
+        return o.AddComponent<T>();
     }
 
     public static GameObject createChild(this GameObject root, string name)

@@ -4,8 +4,7 @@ public static class IEnumerableExtension
 {
 	public static List<T> toList<T>(this IEnumerable<T> l)
 	{
-		List<T> res = new List<T>(l);
-		return res;
+		return new List<T>(l);
     }
 
     public static string contentToString<T>(this IEnumerable<T> l)

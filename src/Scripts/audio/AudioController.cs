@@ -268,7 +268,7 @@ public class AudioController : MonoBehaviour {
 		return null;
 	}
 	
-	private float SetAudioVolume(AudioType type){
+	private float GetAudioVolume(AudioType type){
 		if (type == AudioType.Music) {
 			return CalculateVolume(m_MusicVolume);
 		} else if (type == AudioType.Sound) {
@@ -284,7 +284,7 @@ public class AudioController : MonoBehaviour {
 				AudioSource source = (AudioSource)Instantiate(m_AudioObject);
 				DontDestroyOnLoad(source.gameObject);
 				source.clip = item.m_AudioClip;
-				source.volume = SetAudioVolume(type);
+				source.volume = GetAudioVolume(type);
 				source.loop = item.m_Loop;
 				if (type == AudioType.Music) {
 					// store first instantiated source(music player)

@@ -130,12 +130,12 @@ public class AudioController : MonoBehaviour {
 			return null;
 		}	
 
-		Dictionary<AudioItem, int> audioItems = new Dictionary<AudioItem, int> ();
+		Dictionary<AudioItem, int> chances = new Dictionary<AudioItem, int> ();
 		foreach (AudioItem audioItem in possibleAudioItems) {
-			audioItems[audioItem] = (int)audioItem.m_ChanceToBePlayed;
+			chances[audioItem] = (int)audioItem.m_ChanceToBePlayed;
 		}
 
-		return RandomHelper.pickWeightedRandom<AudioItem>(audioItems);
+		return RandomHelper.pickWeightedRandom<AudioItem>(chances);
 	}
 
 	private void PlayRandomMusic(AudioGroup group) {
@@ -187,9 +187,7 @@ public class AudioController : MonoBehaviour {
 	}
 
 	private void PlayNextMusic(string empty) {
-		int currentMusicPosition = -1;
-
-		currentMusicPosition = GetCurrentMusicIndex ();
+		int currentMusicPosition = GetCurrentMusicIndex ();
 		if (currentMusicPosition != -1) {
 			int newIndex = (currentMusicPosition + 1) % m_MusicAudioItemList.Count;			
 			SwitchMusic (m_MusicAudioItemList [newIndex].m_AudioName);
@@ -270,7 +268,7 @@ public class AudioController : MonoBehaviour {
 		return null;
 	}
 	
-	private float SetAudioVolume(AudioType type){
+	private float GetAudioVolume(AudioType type){
 		if (type == AudioType.Music) {
 			return CalculateVolume(m_MusicVolume);
 		} else if (type == AudioType.Sound) {
@@ -286,7 +284,7 @@ public class AudioController : MonoBehaviour {
 				AudioSource source = (AudioSource)Instantiate(m_AudioObject);
 				DontDestroyOnLoad(source.gameObject);
 				source.clip = item.m_AudioClip;
-				source.volume = SetAudioVolume(type);
+				source.volume = GetAudioVolume(type);
 				source.loop = item.m_Loop;
 				if (type == AudioType.Music) {
 					// store first instantiated source(music player)

@@ -119,19 +119,19 @@ public class CardDetails : AbstractCard
 
                 refreshSelection();
 
-                Texture cardTextureMaterial;
+                Texture cardTexture;
                 if (isCardFaceDown)
                 {
-                    cardTextureMaterial = Resources.Load("card_detail/gfe_sj_playfield_card_detail_ressource_03") as Texture;
+                    cardTexture = Resources.Load("card_detail/gfe_sj_playfield_card_detail_ressource_03") as Texture;
                 }
                 else
                 {
-                    cardTextureMaterial = Resources.Load(CardSpriteDefines.getPathToDetailTexture(card.type)) as Texture;
+                    cardTexture = Resources.Load(CardSpriteDefines.getPathToDetailTexture(card.type)) as Texture;
                 }
 
-                if (cardTextureMaterial != null)
+                if (cardTexture != null)
                 {
-                    cardImage.renderer.material.mainTexture = cardTextureMaterial;
+                    cardImage.renderer.material.mainTexture = cardTexture;
                 }
 
                 if (isCardFaceDown)

@@ -15,7 +15,7 @@ public class CardDetailsManager : MonoBehaviour
     
     private void Start()
     {
-        Messenger.AddListener<sanjuan.Card, PrefCard>("uiShowCardDetails", (Card card, PrefCard gameObject) => showDetailCardView(card, gameObject.context));
+        Messenger.AddListener<sanjuan.Card, PrefCard>("uiShowCardDetails", (Card card, PrefCard prefCard) => showDetailCardView(card, prefCard.context));
         Messenger.AddListener<Effect.Phase>("uiShowRoleDetails", role => showDetailRoleView(role));
         Messenger.AddListener<UnityEngine.GameObject>("uiRequestingWholeScreen", delegate(GameObject gameObject)
         {
@@ -59,12 +59,12 @@ public class CardDetailsManager : MonoBehaviour
             cardDetails.ignoreSelectionState = true;
         }
         
-        var card2 = card.deepCopy();
-        card2.isInfluencingCurrentSituation = false;
-        card2.cardOnTop = null;
-        if(card2.cardsBelow != null) card2.cardsBelow.Clear();
-        card2.id = 0;
-        cardDetails.card = card2;
+        var cardCopy = card.deepCopy();
+        cardCopy.isInfluencingCurrentSituation = false;
+        cardCopy.cardOnTop = null;
+        if(cardCopy.cardsBelow != null) cardCopy.cardsBelow.Clear();
+        cardCopy.id = 0;
+        cardDetails.card = cardCopy;
         cardDetails.refresh();
         this.fadeInOverlay();
         this.cardDetails.gameObject.SetActiveRecursively(this.isCardVisible);
@@ -76,18 +76,18 @@ public class CardDetailsManager : MonoBehaviour
         this.isCardVisible = true;
         this.fadeInOverlay();
 
-        String phaseColor;
+        String roleName;
         switch(role)
         {
-            case Effect.Phase.Aufseher: phaseColor = "aufseher";break;
-            case Effect.Phase.Baumeister: phaseColor = "baumeister";break;
-            case Effect.Phase.Goldsucher: phaseColor = "goldsucher";break;
-            case Effect.Phase.Haendler: phaseColor = "haendler";break;
-            case Effect.Phase.Ratsherr: phaseColor = "ratsherr";break;
-            default: phaseColor = String.Empty;break;
+            case Effect.Phase.Aufseher: roleName = "aufseher";break;
+            case Effect.Phase.Baumeister: roleName = "baumeister";break;
+            case Effect.Phase.Goldsucher: roleName = "goldsucher";break;
+            case Effect.Phase.Haendler: roleName = "haendler";break;
+            case Effect.Phase.Ratsherr: roleName = "ratsherr";break;
+            default: roleName = String.Empty;break;
         }
 
-        Texture roleTexture = Resources.Load("rollenkarten_detail/gfe_sj_common_playscreen_role_card_detail_" + phaseColor) as Texture;
+        Texture roleTexture = Resources.Load("rollenkarten_detail/gfe_sj_common_playscreen_role_card_detail_" + roleName) as Texture;
         if(roleTexture == null)
         {
             hideDetailView();

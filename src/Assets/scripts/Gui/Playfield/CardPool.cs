@@ -47,8 +47,8 @@ public class CardPool : MonoBehaviour
             funArrange = delegate(int i, int count)
                              {
                                  float cardWidthAndSpace = (float) count*100;
-                                 float tmp = MathHelper.mapIntoRange(i, 0, count - 1, -cardWidthAndSpace/2, cardWidthAndSpace/2);
-                                 return new Vector3(tmp, -0, -5);                                 
+                                 float x = MathHelper.mapIntoRange(i, 0, count - 1, -cardWidthAndSpace/2, cardWidthAndSpace/2);
+                                 return new Vector3(x, -0, -5);                                 
                              };
         }
     }
@@ -136,14 +136,14 @@ public class CardPool : MonoBehaviour
     {
         if (funArrange != null)
         {
-            int i = cardObjectMap.Count;
-            int j = 0;
+            int count = cardObjectMap.Count;
+            int index = 0;
             foreach (var entry in this.cardObjectMap)
             {
                 if (entry.Value != null)
                 {
-                   entry.Value.transform.localPosition = funArrange(j, i);
-                   j++;
+                   entry.Value.transform.localPosition = funArrange(index, count);
+                   index++;
                 }
             }
         }

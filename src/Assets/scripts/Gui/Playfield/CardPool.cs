@@ -79,7 +79,7 @@ public class CardPool : MonoBehaviour
                     GameObject goCard = (GameObject) GameObject.Instantiate(Resources.Load(this.cardPrefabResourceName));
                     goCard.transform.parent = this.gameObject.transform;
                     goCard.name = "Card_" + card.type;
-                    AbstractCard cardScript = (AbstractCard)goCard.GetComponent<AbstractCard>();
+                    AbstractCard cardScript = goCard.GetComponent<AbstractCard>();
                     cardScript.card = card;
                     cardScript.context = this.context;
                     this.cardObjectMap.Add(card, goCard);

@@ -79,10 +79,10 @@ public class VisualTextItem : MonoBehaviour
     
     private void ScrollCamToPos(int id)
     {
-        UILabel pointID;
-        if (LinkPointsDict.TryGetValue(id, out pointID))
+        UILabel linkPoint;
+        if (LinkPointsDict.TryGetValue(id, out linkPoint))
         {
-            moveToPosY = pointID.transform.position.y;
+            moveToPosY = linkPoint.transform.position.y;
             scrollToAnchor = true;
         }
     }

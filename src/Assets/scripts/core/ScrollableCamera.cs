@@ -21,8 +21,8 @@ public class ScrollableCamera : MonoBehaviour
 	{
 		if (m_scrollingCamera == null)
 		{
-			GameObject m_camObj = GameObject.FindGameObjectWithTag("ScrollingCam");
-			m_scrollingCamera = m_camObj.GetComponent<Camera>();
+			GameObject camObj = GameObject.FindGameObjectWithTag("ScrollingCam");
+			m_scrollingCamera = camObj.GetComponent<Camera>();
 		}
 	}
 	

@@ -105,26 +105,26 @@ public class SystemPopup : MonoBehaviour
         text.text = message;
         text.wordWrapInPlace(maxWidth);
         Vector2 textSize = text.calcTextSize(text.text);
-        Vector2 background = new Vector2(textSize.x + 2 * border, textSize.y + 3 * border + buttonAreaH);
-        if (background.x < minWidth)
+        Vector2 backgroundSize = new Vector2(textSize.x + 2 * border, textSize.y + 3 * border + buttonAreaH);
+        if (backgroundSize.x < minWidth)
         {
-            background = new Vector2(minWidth, background.y);
+            backgroundSize = new Vector2(minWidth, backgroundSize.y);
         }
-        var textYDiff = background.y / 2 - border - textSize.y / 2;
-        var buttonYDiff = -background.y / 2 + border + buttonAreaH / 2;
+        var textYDiff = backgroundSize.y / 2 - border - textSize.y / 2;
+        var buttonYDiff = -backgroundSize.y / 2 + border + buttonAreaH / 2;
         this.text.transform.localPosition = this.text.transform.localPosition + new Vector3(0, textYDiff, 0);
         this.buttonCenter.transform.localPosition = this.buttonCenter.transform.localPosition + new Vector3(0, buttonYDiff, 0);
         this.buttonCenterText.transform.localPosition = this.buttonCenterText.transform.localPosition + new Vector3(0, buttonYDiff, 0);
-        this.buttonOne.transform.localPosition = this.buttonOne.transform.localPosition + new Vector3(background.x / 4, buttonYDiff, 0);
-        this.buttonOneText.transform.localPosition = this.buttonOneText.transform.localPosition + new Vector3(background.x / 4, buttonYDiff, 0);
-        this.buttonTwo.transform.localPosition = this.buttonTwo.transform.localPosition + new Vector3(-background.x / 4, buttonYDiff, 0);
-        this.buttonTwoText.transform.localPosition = this.buttonTwoText.transform.localPosition + new Vector3(-background.x / 4, buttonYDiff, 0);
+        this.buttonOne.transform.localPosition = this.buttonOne.transform.localPosition + new Vector3(backgroundSize.x / 4, buttonYDiff, 0);
+        this.buttonOneText.transform.localPosition = this.buttonOneText.transform.localPosition + new Vector3(backgroundSize.x / 4, buttonYDiff, 0);
+        this.buttonTwo.transform.localPosition = this.buttonTwo.transform.localPosition + new Vector3(-backgroundSize.x / 4, buttonYDiff, 0);
+        this.buttonTwoText.transform.localPosition = this.buttonTwoText.transform.localPosition + new Vector3(-backgroundSize.x / 4, buttonYDiff, 0);
 
         var outerRect = new Rect(0.0f, 0.0f, 1.0f, 1.0f);
         var innerRect = new Rect(border / 128, border / 128, 1 - border / 128 - border / 128, 1 - border / 128 - border / 128);
         this.background.GetComponent<MeshFilter>().mesh = MeshGenerator.generate3x3(
-            background.x,
-            background.y,
+            backgroundSize.x,
+            backgroundSize.y,
             border,
             border,
             border,

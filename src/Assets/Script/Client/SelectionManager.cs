@@ -180,8 +180,7 @@ public class SelectionManager : MonoBehaviour
     /// </returns>
     public List<Card> getCurrentSelection()
     {
-        var result = getCardsWithSelectionState(SelectionState.FocusedAndSelected).ToList();
-        return result;
+        return getCardsWithSelectionState(SelectionState.FocusedAndSelected).ToList();
     }
 
     public void clearSelectionFocus()

@@ -51,9 +51,7 @@ public abstract class PlayerDisplay : MonoBehaviour {
 	
 	protected BatchedSprite createChildSprite (string name, string sprite, string nameOfChildPositionMarker) {
 		var marker = gameObject.transform.FindChild (nameOfChildPositionMarker);
-		Vector3 p = marker.transform.localPosition;
-
-		return createChildSprite (name, sprite, p);
+		return createChildSprite (name, sprite, marker.transform.localPosition);
 	}
 
 	protected BatchedSprite createChildSprite (string name, string sprite, Vector3 localPosition) {

@@ -15,8 +15,7 @@ public static class PlayerStorage
     private static string base64(string text)
     {
  		byte[] bytes = Encoding.UTF8.GetBytes(text);
-		string base64 = System.Convert.ToBase64String(bytes);
-        return base64;
+        return System.Convert.ToBase64String(bytes);
     }
     
     /// Returns a StorageManager object for a user identified using the provided

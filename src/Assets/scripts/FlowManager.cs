@@ -98,7 +98,7 @@ public class FlowManager : MonoBehaviour {
     /// Called when the unity scene has been loaded
     /// </summary>
     void Start() {
-        InputLayer.instance.addCamera(inputCamera, 8, 1);
+        InputLayer.instance.addCamera(inputCamera, ApplicationDefines.LAYER_PERSPECTIVE, ApplicationDefines.INPUT_DEPTH_FLOW);
 
         cardPool.evObjectCreated += (obj) => {
             Tuple<float, float> minMaxIndex = Flow.findMinMaxIndex();

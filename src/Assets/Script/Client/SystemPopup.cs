@@ -66,7 +66,7 @@ public class SystemPopup : MonoBehaviour
     {
         if (InputLayer.instance != null)
         {
-            InputLayer.instance.addCamera(this.myCamera, 13, 3);
+            InputLayer.instance.addCamera(this.myCamera, ApplicationDefines.LAYER_SYSTEM_POPUP, ApplicationDefines.INPUT_DEPTH_SYSTEM_POPUP);
         }
         else
         {
@@ -85,7 +85,7 @@ public class SystemPopup : MonoBehaviour
 	void Update ()
     {
         // Hack to activate camera of this GUIView, since it is sometimes deactivated
-        if (InputLayer.instance != null && InputLayer.instance.findCameraByLayerNr(13) == null)
+        if (InputLayer.instance != null && InputLayer.instance.findCameraByLayerNr(ApplicationDefines.LAYER_SYSTEM_POPUP) == null)
         {
             Log.instance().writeWarning("POPUP", "rebinding camera to input layer");
             this.activateInput();

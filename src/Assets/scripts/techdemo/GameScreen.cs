@@ -16,8 +16,8 @@ public class GameScreen : MonoBehaviour {
 		this.gameObject.AddComponent<UIRouter>();
 		this.gameObject.AddComponent<Cheat>();
 		this.inputLayer = this.gameObject.AddComponent<InputLayer>();
-		this.inputLayer.addCamera(tutorialCamera, 10, 2);
-		this.inputLayer.addCamera(orthogonalCamera, 0, 0);
+		this.inputLayer.addCamera(tutorialCamera, ApplicationDefines.LAYER_TUTORIAL, ApplicationDefines.INPUT_DEPTH_TUTORIAL);
+		this.inputLayer.addCamera(orthogonalCamera, 0, ApplicationDefines.INPUT_DEPTH_MAIN);
 		InputLayer.instance.isActive();
 	}
 }

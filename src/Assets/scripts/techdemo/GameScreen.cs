@@ -10,7 +10,7 @@ public class GameScreen : MonoBehaviour {
 	// Use this for initialization
 	void Awake () {
 		// avoid vsync artifacts...
-		Application.targetFrameRate = 60;
+		Application.targetFrameRate = ApplicationDefines.FPS_LIMIT;
 		
 		instance = this;
 		this.gameObject.AddComponent<UIRouter>();

@@ -214,7 +214,7 @@ public class MainMenuScreen : MonoBehaviour
 
         Loading.hideLoading();
         
-        PopupManager.askForReview(2, 2, Tr._("rate_title"), Tr._("rate_text"), ApplicationDefines.getITunesUrl());
+        PopupManager.askForReview(ApplicationDefines.RATE_NUMBER_OF_LAUNCHES, ApplicationDefines.RATE_HOURS_BETWEEN, Tr._("rate_title"), Tr._("rate_text"), ApplicationDefines.getITunesUrl());
     }
     
     private void startGame(string level)

@@ -13,7 +13,7 @@ public class SpeedButton : MonoBehaviour
 		button = GetComponent<SimpleButton>();
 		button.evClick += click;
 		
-		button.spriteState = StorageManager.getInstance().getIntValueWithDefault("animation_speed_setting", 2);
+		button.spriteState = StorageManager.getInstance().getIntValueWithDefault("animation_speed_setting", ApplicationDefines.SPEED_BUTTON_DEFAULT_VALUE);
 	}
 	
 	void OnDestroy()

@@ -105,7 +105,7 @@ public class EndScreenManager : MonoBehaviour
 
         // set the animation speed
         waitTimeFactor = 1.0f;
-        int animationOption = StorageManager.getInstance().getIntValueWithDefault( "animation_speed_setting", 2 );
+        int animationOption = StorageManager.getInstance().getIntValueWithDefault( "animation_speed_setting", ApplicationDefines.SPEED_BUTTON_DEFAULT_VALUE );
 
         if( animationOption == 3 )
         {

@@ -40,7 +40,7 @@ public static class CommonPlayerDisplay {
     }
         
     public static string getAiAvatarSpriteName(AIPlayerFactory.Strength aiStrength, int aiImage) {
-        if (aiImage >= 3) {
+        if (aiImage >= ApplicationDefines.NUMBER_OF_AI_IMAGES_PER_STRENGTH) {
             return "common_assets/empty";
         }
         switch (aiStrength) {

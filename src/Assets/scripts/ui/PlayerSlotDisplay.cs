@@ -82,7 +82,7 @@ public class PlayerSlotDisplay : MonoBehaviour {
     }
     protected void rollAiImage()
     {
-        aiImage = (aiImage + 1)%3;
+        aiImage = (aiImage + 1)%ApplicationDefines.NUMBER_OF_AI_IMAGES_PER_STRENGTH;
         int numberOfAiPlayers = GameObjectExtensions.enumObjectsOfType<PlayerSlotDisplay>().Where(x=>x.type==SlotType.AI).Count();
         int numberOfAiPlayersWithAIAndStrength = GameObjectExtensions.enumObjectsOfType<PlayerSlotDisplay>().Where(x=>x.type==SlotType.AI && x.aiImage==aiImage && x.aiStrength==aiStrength).Count();
     
@@ -93,7 +93,7 @@ public class PlayerSlotDisplay : MonoBehaviour {
     }    
     public static string getAiName(AIPlayerFactory.Strength strength, int aiImage)
     {
-        if (aiImage >=3)
+        if (aiImage >=ApplicationDefines.NUMBER_OF_AI_IMAGES_PER_STRENGTH)
             return "?";
             
         if (strength == AIPlayerFactory.Strength.EASY || strength == AIPlayerFactory.Strength.TUTORIAL)
@@ -306,7 +306,7 @@ public class PlayerSlotDisplay : MonoBehaviour {
         refresh();
     }
     private void setName(string name, bool enforceMaxLength) {
-        int maxIndex = Math.Min(name.Length, 8);
+        int maxIndex = Math.Min(name.Length, ApplicationDefines.PLAYER_NAME_MAX_LENGTH);
         if(enforceMaxLength) playerName = name.Substring(0, maxIndex);
         else playerName = name;
     }

@@ -142,11 +142,11 @@ public class IPadPlayerDisplay : PlayerDisplay
 	
 	public override Vector3 getPositionOfCardInPlayArea(Card card)
 	{
-		foreach (var i in cards)
+		foreach (var prefCard in cards)
 		{
-			if (i.card == card)
+			if (prefCard.card == card)
 			{
-				return i.transform.position;
+				return prefCard.transform.position;
 			}
 		}
 		
@@ -155,11 +155,11 @@ public class IPadPlayerDisplay : PlayerDisplay
 	
 	public override Vector3 getFreePositionForNextCard()
 	{
-		foreach (var i in cards)
+		foreach (var prefCard in cards)
 		{
-			if (i.card == null)
+			if (prefCard.card == null)
 			{
-				return i.transform.position;
+				return prefCard.transform.position;
 			}
 		}
 		

@@ -271,10 +271,10 @@ public class EndScreenManager : MonoBehaviour
         GameStatistics.PlayerStatistics winningPlayer = stats.players.Aggregate( ( maxp, p ) => GetCategoryPoints( category, maxp ) > GetCategoryPoints( category, p ) ? maxp : p );
         float barLengthMax = (float)GetCategoryPoints( category, winningPlayer ) * baseBarLength;
 
-        List<string> tmpColor = new List<string>();
+        List<string> categoryColorTags = new List<string>();
         foreach( Color c in m_categoryColors )
         {
-            tmpColor.Add( "[" + ColorUtility.ToHtmlStringRGB( c ) + "]" );
+            categoryColorTags.Add( "[" + ColorUtility.ToHtmlStringRGB( c ) + "]" );
         }
 
         // needed for calculating bar base length
@@ -336,7 +336,7 @@ public class EndScreenManager : MonoBehaviour
                     string CategoryText = "";
                     for( int j = 0; j <= category; j++ )
                     {
-                        CategoryText += tmpColor[category];
+                        CategoryText += categoryColorTags[category];
                     }
 
                     counter.Label.text = CategoryText + counter.Label.text;

@@ -271,8 +271,8 @@ public class FlowManager : MonoBehaviour {
             }
             middleCard.refresh();
         }
-        if (TouchInput.touchCount > 0) {
-            TouchInput.Touch touch = TouchInput.GetTouch(0);
+        if (Input.touchCount > 0) {
+            Touch touch = Input.GetTouch(0);
             float normalizedTouchY = touch.position.y / Screen.height;
 
             if (touch.phase == TouchPhase.Moved) {

@@ -130,12 +130,12 @@ public class InputLayer : MonoBehaviour
             send(lastClick, "OnTouchSingleClick");
             lastClick = null;
         }
-        if (!active || TouchInput.touchCount == 0)
+        if (!active || Input.touchCount == 0)
         {
             return;
         }
 
-        var touch = TouchInput.GetTouch(0);
+        var touch = Input.GetTouch(0);
         switch (touch.phase)
         {
         case TouchPhase.Began:

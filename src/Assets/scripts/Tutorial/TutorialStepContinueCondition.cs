@@ -40,7 +40,7 @@ public class TutorialStepContinueOnTouch : TutorialStepContinueCondition
 
 	public override bool proceedInTutorial ()
 	{
-		return TouchInput.touchCount > 0 && TouchInput.GetTouch(0).phase == UnityEngine.TouchPhase.Ended;
+		return UnityEngine.Input.touchCount > 0 && UnityEngine.Input.GetTouch(0).phase == UnityEngine.TouchPhase.Ended;
 	}
 
 	public override bool proceedInGame ()

@@ -98,7 +98,7 @@ public class FlowManager : MonoBehaviour {
     /// Called when the unity scene has been loaded
     /// </summary>
     void Start() {
-        InputLayer.instance.addCamera(inputCamera, 8, 1);
+        InputLayer.instance.addCamera(inputCamera, ApplicationDefines.LAYER_PERSPECTIVE, ApplicationDefines.INPUT_DEPTH_FLOW);
 
         cardPool.evObjectCreated += (obj) => {
             Tuple<float, float> minMaxIndex = Flow.findMinMaxIndex();
@@ -271,8 +271,8 @@ public class FlowManager : MonoBehaviour {
             }
             middleCard.refresh();
         }
-        if (TouchInput.touchCount > 0) {
-            TouchInput.Touch touch = TouchInput.GetTouch(0);
+        if (Input.touchCount > 0) {
+            Touch touch = Input.GetTouch(0);
             float normalizedTouchY = touch.position.y / Screen.height;
 
             if (touch.phase == TouchPhase.Moved) {

@@ -33,7 +33,7 @@ using sanjuan;
 
 		protected float getAnimFactor()
 		{
-			int paceIndex = StorageManager.getInstance().getIntValueWithDefault("animation_speed_setting", 2);
+			int paceIndex = StorageManager.getInstance().getIntValueWithDefault("animation_speed_setting", ApplicationDefines.SPEED_BUTTON_DEFAULT_VALUE);
 			float factor = 1f;
 			switch(paceIndex) {
 				case 0:

@@ -279,7 +279,7 @@ public class GameLoop : MonoBehaviour {
 	public void replacePlayerWithAi(Player player) {
 		// give the ai a random image for a human player
 		if(player.isHuman()) {
-			player.aiImage = player.id % 3;
+			player.aiImage = player.id % ApplicationDefines.NUMBER_OF_AI_IMAGES_PER_STRENGTH;
 			player.name = PlayerSlotDisplay.getAiName(player.aiStrength, player.aiImage);
 		}
 		setupPlayerTypeAi(player, player.aiStrength, player.aiImage);

@@ -264,8 +264,6 @@ public class InfoBarNew : MonoBehaviour
 	
 	public void fadeInBaumeister( bool showKranButton, string text )
 	{
-		bool show = true;
-		
 		hideAll();
 		transform.position = upperPosition;
 		currentOpenPosition = transform.position;
@@ -277,7 +275,7 @@ public class InfoBarNew : MonoBehaviour
 		baumeister.SetActiveRecursively(true);
 
 		GameObject kranButton = baumeister.transform.Find("kranButton").gameObject;
-		kranButton.SetActiveRecursively(showKranButton == show);
+		kranButton.SetActiveRecursively(showKranButton);
 		kranButton.GetComponent<SimpleButton>().isEnabled = true;
 
 		GameObject normalSprite = baumeister.transform.Find("sprite").gameObject;

@@ -138,7 +138,7 @@ public class CardDetails : AbstractCard
                 {
                     textName.text = Tr._("schwarzmarkt_" + card.type + "_title");
                     textText.text = Tr._("schwarzmarkt_" + card.type + "_text");
-                    textTitle.text = textTitle.text = Tr._("Schwarzmarkt_title");
+                    textTitle.text = Tr._("Schwarzmarkt_title");
 
                     textVictoryPointsNumber.renderer.enabled = false;
                     textVictoryPointsText.renderer.enabled = false;

@@ -47,7 +47,7 @@ public class PlayerSlotDisplay : MonoBehaviour {
     public Texture currentAvatarTexture = null;
     
     string defaultEnteredName;
-    public new string playerName = "?";
+    public string playerName = "?";
 
 #region AI handling
 

@@ -139,6 +139,26 @@ public class GameScreenTests
         Assert.Null(request.fromCards[0].cardOnTop);
     }
 
+    [Fact]
+    public void sellingFewerGoodsThanCouldBeSoldAsksFirst()
+    {
+        var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL);
+        setup.startingPlayer = 0;
+        loadGameScreen(setup);
+        StartTests.run(10f);
+        var game = GameLoop.instance.getGame();
+        game.players[0].playArea.cards[0].cardOnTop = game.deck.drawCard(game.random);
+        Messenger.Broadcast("uiClickPhase", Effect.Phase.Haendler);
+        StartTests.run(3f);
+        var request = GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest();
+        Assert.Equal((Player.ChoseCardType.Sell, 1), (request.type, request.fromCards.Count));
+
+        Messenger.Broadcast("uiOkButtonClick"); // the info bar's "Sell nothing"
+        StartTests.run(1f);
+        Assert.True(SystemPopup.instance.gameObject.activeSelf);
+        Assert.Same(request, GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest());
+    }
+
     internal static void tap(string path)
     {
         InputTests.touch(ScreenView.FindTapPoint(path).Value);

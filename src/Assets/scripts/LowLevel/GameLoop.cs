@@ -496,7 +496,7 @@ public class GameLoop : MonoBehaviour {
 		if(this.currentRequestedInput.type == CurrentRequestedInput.Type.CHOOSE_CARDS) {
 			if(this.currentRequestedInput.chooseCard_type == Player.ChoseCardType.Build ||
 				this.currentRequestedInput.chooseCard_type == Player.ChoseCardType.Produce ||
-				this.currentRequestedInput.chooseCard_type == Player.ChoseCardType.Ship)
+				this.currentRequestedInput.chooseCard_type == Player.ChoseCardType.Sell)
 			{
 				if(SelectionManager.instance.getCurrentSelection().Count < Math.Min(this.currentRequestedInput.chooseCard_maxAmountToChoose,
 					this.currentRequestedInput.chooseCard_fromCards.Count))

@@ -115,23 +115,31 @@ public class GameScreenTests
         Assert.Equal(3, governor.id);
     }
 
-    [Fact]
-    public void producingNothingWhileABuildingCouldProduceAsksFirstAndGoesOnWithYes()
+    /// Takes the role as governor, with one card that could be chosen, and presses OK with none chosen: the question comes first.
+    static ChooseCardsRequest okWithNothingChosenAsksFirst(Effect.Phase role, Player.ChoseCardType type, System.Action<Game> before)
     {
         var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL);
         setup.startingPlayer = 0;
         loadGameScreen(setup);
         StartTests.run(10f);
-        Messenger.Broadcast("uiClickPhase", Effect.Phase.Aufseher);
+        before(GameLoop.instance.getGame());
+        Messenger.Broadcast("uiClickPhase", role);
         StartTests.run(3f);
         var request = GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest();
-        Assert.Equal((Player.ChoseCardType.Produce, 1), (request.type, request.fromCards.Count));
+        Assert.Equal((type, 1), (request.type, request.fromCards.Count));
 
-        Messenger.Broadcast("uiOkButtonClick"); // the info bar's "Produce nothing"
+        Messenger.Broadcast("uiOkButtonClick"); // the info bar's "Produce nothing" or "Sell nothing"
         StartTests.run(1f);
         Assert.True(SystemPopup.instance.gameObject.activeSelf);
         Assert.Equal(Tr._("stupid_turn_popup_message"), GameObject.Find("SystemPopup/text").GetComponent<TextMesh>().text);
         Assert.Same(request, GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest());
+        return request;
+    }
+
+    [Fact]
+    public void producingNothingWhileABuildingCouldProduceAsksFirstAndGoesOnWithYes()
+    {
+        var request = okWithNothingChosenAsksFirst(Effect.Phase.Aufseher, Player.ChoseCardType.Produce, game => { });
 
         tap("SystemPopup/buttonTwo");
         StartTests.run(2f);
@@ -142,21 +150,8 @@ public class GameScreenTests
     [Fact]
     public void sellingFewerGoodsThanCouldBeSoldAsksFirst()
     {
-        var setup = config(ApplicationDefines.PlayerType.HUMAN_LOCAL, ApplicationDefines.PlayerType.CPU_LOCAL);
-        setup.startingPlayer = 0;
-        loadGameScreen(setup);
-        StartTests.run(10f);
-        var game = GameLoop.instance.getGame();
-        game.players[0].playArea.cards[0].cardOnTop = game.deck.drawCard(game.random);
-        Messenger.Broadcast("uiClickPhase", Effect.Phase.Haendler);
-        StartTests.run(3f);
-        var request = GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest();
-        Assert.Equal((Player.ChoseCardType.Sell, 1), (request.type, request.fromCards.Count));
-
-        Messenger.Broadcast("uiOkButtonClick"); // the info bar's "Sell nothing"
-        StartTests.run(1f);
-        Assert.True(SystemPopup.instance.gameObject.activeSelf);
-        Assert.Same(request, GameLoop.instance.getFsmGameLoop().getCurrentChooseCardsRequest());
+        okWithNothingChosenAsksFirst(Effect.Phase.Haendler, Player.ChoseCardType.Sell,
+            game => game.players[0].playArea.cards[0].cardOnTop = game.deck.drawCard(game.random));
     }
 
     internal static void tap(string path)
